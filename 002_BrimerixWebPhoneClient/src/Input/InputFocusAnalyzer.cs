@@ -1,0 +1,115 @@
+namespace Brimerix.WebPhoneClient.Input
+{
+    using Brimerix.UiCommon;
+
+    /// <summary>
+    /// Analyzes mouse movements to know when to capture input
+    /// </summary>
+    public class InputFocusAnalyzer
+    {
+        private readonly IInputCapturer _capturer;
+        private readonly IInputSender _sender;
+        private readonly INeighboringScreen _screen;
+        private int _lastX;
+        private int _lastY;
+
+        public InputFocusAnalyzer(IInputCapturer capturer, IInputSender sender, INeighboringScreen screen)
+        {
+            _capturer = capturer;
+            _capturer.PcMousePosChanged += this.Capturer_PcMousePosChanged;
+
+            _capturer.RelativeMouseMove += this.Capturer_RelativeMouseMove;
+            _capturer.MouseLeftClickDown += this.Capturer_MouseClickDown;
+            _capturer.MouseRightClickDown += this.Capturer_MouseClickDown;
+            _capturer.MouseMiddleClickDown += this.Capturer_MouseClickDown;
+
+            _sender = sender;
+            _screen = screen;
+        }
+
+        /// <summary>
+        /// Stores the last absolute PC cursor position; relative moves are added to it to predict
+        /// where the cursor would land.
+        /// </summary>
+        private void Capturer_PcMousePosChanged(int x, int y)
+        {
+            this._lastX = x;
+            this._lastY = y;
+        }
+
+        /// <summary>
+        /// Starts forwarding when a relative move would carry the predicted point past the
+        /// neighboring screen rectangle on the configured edge. Ignored while already forwarding.
+        /// </summary>
+        private void Capturer_RelativeMouseMove(int x, int y)
+        {
+            if (_sender.SendingMouse)
+            {
+                return;
+            }
+
+            bool sendMouse = false;
+            // The predicted point is not clamped, so a large delta can jump far past the rectangle
+            // and still count as a crossing.
+            int xx = _lastX + x;
+            int yy = _lastY + y;
+
+            // Check if the mouse moved past the left/right/top/bottom of the screen rectangle. If it did then start sending.
+            switch (_capturer.Edge)
+            {
+                // The comparisons are strict, so a point exactly on the rectangle's edge or on its
+                // Top/Bottom (or Left/Right) bounds does not start forwarding. For example, with
+                // Right = 1919, xx = 1919 does not trigger and xx = 1920 does.
+                case DeviceLayout.Edge.Left:
+                    sendMouse = xx > _screen.ScreenRectangle.Right && yy > _screen.ScreenRectangle.Top && yy < _screen.ScreenRectangle.Bottom;
+                    break;
+                case DeviceLayout.Edge.Right:
+                    sendMouse = xx < _screen.ScreenRectangle.Left && yy > _screen.ScreenRectangle.Top && yy < _screen.ScreenRectangle.Bottom;
+                    break;
+                case DeviceLayout.Edge.Top:
+                    sendMouse = yy > _screen.ScreenRectangle.Bottom && xx > _screen.ScreenRectangle.Left && xx < _screen.ScreenRectangle.Right;
+                    break;
+                case DeviceLayout.Edge.Bottom:
+                    sendMouse = yy < _screen.ScreenRectangle.Top && xx > _screen.ScreenRectangle.Left && xx < _screen.ScreenRectangle.Right;
+                    break;
+                // An unrecognized edge never starts forwarding.
+                default:
+                    break;
+            }
+
+            if (sendMouse)
+            {
+                _sender.StartSendingMouse();
+                Logger.Log(
+                    $"started sending mouse. Edge={_capturer.Edge} _last=({_lastX}, {_lastY}), " +
+                    $"now=({_lastX + x}, {_lastY + y}), " +
+                    $"Screen rect that determines when to start sending={_screen.ScreenRectangle}");
+            }
+        }
+
+        /// <summary>
+        /// A click toggles keyboard forwarding. While the mouse is forwarded, the click turns
+        /// keyboard forwarding on. Once the mouse is back on the PC, the click turns it off. In any
+        /// other state the click does nothing.
+        /// </summary>
+        private void Capturer_MouseClickDown()
+        {
+            if (_sender.SendingMouse && !_sender.SendingKeyboard)
+            {
+                if (_sender.StartSendingKeyboard())
+                {
+                    Logger.Log("started sending keyboard");
+                }
+                else
+                {
+                    Logger.Log(level_enum.Error, "Failed to start sending keyboard");
+                }
+            }
+            else if (!_sender.SendingMouse && _sender.SendingKeyboard)
+            {
+                _sender.StopSendingKeyboard();
+                Logger.Log("stopped sending keyboard");
+            }
+        }
+    }
+}

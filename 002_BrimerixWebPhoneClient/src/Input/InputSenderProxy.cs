@@ -1,0 +1,76 @@
+namespace Brimerix.WebPhoneClient.Input
+{
+    using System.Threading.Tasks;
+    using Brimerix.AppService;
+    using Brimerix.Collections;
+    using Brimerix.Ipc;
+    using Brimerix.UiCommon;
+    using Brimerix.WebPhoneClient.AppServiceMessageHandlers;
+    using Windows.Foundation.Collections;
+
+    /// <summary>
+    /// Exposes IInputSender as AppService commands
+    /// </summary>
+    internal class InputSenderProxy : BaseAppServiceMessageHandler
+    {
+        /// <summary>
+        /// Exposes StopSendingMouse to IPC callers, matched by the method name in the "function"
+        /// field.
+        /// </summary>
+        private readonly IInputSender _sender;
+
+        public InputSenderProxy(IIpcConnectableDuplexPipe pipe, IInputSender sender)
+            : base(pipe, "InputSender")
+        {
+            _sender = sender;
+        }
+
+        /// <summary>
+        /// A missing function, an unknown function or a missing parameter returns with no response.
+        /// Only a successful dispatch replies, and it always returns result 0.
+        /// </summary>
+        protected override async Task HandleMessageImpl(ValueSet message, System.Func<ValueSet, Task> response)
+        {
+            if (!message.TryGetValueTyped("function", out string func))
+            {
+                return;
+            }
+
+            Logger.Log("func=" + func);
+
+            bool succeess = true;
+
+            ValueSet result;
+
+            switch (func)
+            {
+                case nameof(_sender.StopSendingMouse):
+                    // Expects param1 to be a ValueSet holding an int under "value", which is the
+                    // release coordinate along the edge.
+                    if (!message.TryGetValueTyped("param1", out ValueSet parameters))
+                    {
+                        Logger.Log(level_enum.Error, "No param1");
+                        return;
+                    }
+
+                    if (!parameters.TryGetValueTyped("value", out int coordinate))
+                    {
+                        Logger.Log(level_enum.Error, "No coordinate in value");
+                        return;
+                    }
+
+                    _sender.StopSendingMouse(coordinate);
+                    break;
+                default:
+                    return;
+            }
+
+            result = new ValueSet()
+            {
+                { "result", succeess ? 0 : -1 },
+            };
+
+            await response(result);
+        }
+    }
+}
