@@ -7,6 +7,14 @@ namespace Brimerix.UiCommon
 {
     public class UiUtils
     {
+        /// <summary>
+        /// True for a colour whose perceived brightness is at most the middle of the range.
+        /// </summary>
+        public static bool IsDarkColor(byte r, byte g, byte b)
+        {
+            return (5 * g + 2 * r + b) <= 8 * 128;
+        }
+
         public static bool IsAnyChildControlFocused(DependencyObject control)
         {
             var window = Application.Current.Windows.OfType<Window>().SingleOrDefault(x => x.IsActive);

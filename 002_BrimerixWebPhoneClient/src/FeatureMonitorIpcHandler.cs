@@ -2,8 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Windows.Foundation.Collections;
 using Windows.ApplicationModel;
-using Windows.ApplicationModel.LockScreen;
-using InputWrapper;
 using Brimerix;
 using Brimerix.AppService;
 using Brimerix.Collections;

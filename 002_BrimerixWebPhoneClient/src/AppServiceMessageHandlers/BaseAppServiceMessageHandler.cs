@@ -1,4 +1,4 @@
-namespace Brimerix.WebPhoneClient.AppServiceMessageHandlers
+namespace Brimerix.AppService
 {
     using System;
     using System.Threading.Tasks;
@@ -47,6 +47,14 @@ namespace Brimerix.WebPhoneClient.AppServiceMessageHandlers
             }
 
             await HandleMessageImpl(message, response);
+        }
+
+        /// <summary>
+        /// Replies to a message whose function or arguments are missing or not understood.
+        /// </summary>
+        protected Task HandleInvalidInput(Func<ValueSet, Task> response)
+        {
+            return response(new ValueSet { { "result", "InvalidInput" } });
         }
 
         protected abstract Task HandleMessageImpl(ValueSet message, Func<ValueSet, Task> response);

@@ -8,7 +8,6 @@ namespace Brimerix.WebPhoneClient.Input
     using Brimerix.Swig.bluetooth;
     using Brimerix.Swig.common;
     using Brimerix.UiCommon;
-    using Brimerix.WebPhoneClient.AppServiceMessageHandlers;
     using Windows.Foundation.Collections;
 
     /// <summary>

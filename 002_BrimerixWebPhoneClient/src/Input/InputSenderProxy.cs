@@ -5,7 +5,6 @@ namespace Brimerix.WebPhoneClient.Input
     using Brimerix.Collections;
     using Brimerix.Ipc;
     using Brimerix.UiCommon;
-    using Brimerix.WebPhoneClient.AppServiceMessageHandlers;
     using Windows.Foundation.Collections;
 
     /// <summary>

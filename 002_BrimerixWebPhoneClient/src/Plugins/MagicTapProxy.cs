@@ -3,7 +3,6 @@ using System.Runtime.InteropServices.WindowsRuntime;
 using System.Threading.Tasks;
 using MagicMoveLogic.Triggers;
 using Brimerix.AppService;
-using Brimerix.AppService.Ipc;
 using Brimerix.Collections;
 using Brimerix.Factory;
 using Brimerix.Ipc;

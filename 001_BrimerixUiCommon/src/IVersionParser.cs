@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Brimerix.UiCommon
+{
+    public interface IVersionParser
+    {
+        List<int> Parse(string version);
+    }
+}
