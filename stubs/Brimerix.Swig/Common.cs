@@ -17,7 +17,7 @@ namespace Brimerix.Swig.common
         off
     }
 
-    public static class Common
+    public static partial class Common
     {
         private static readonly object _fileLock = new object();
         private static string _openedFile;
