@@ -26,12 +26,22 @@ namespace Brimerix.UiCommon
         public delegate void OnActivate(ActivationType activationType);
         private OnActivate _onActivate;
         private System.Threading.Mutex _appMutex;
+        /// <summary>
+        /// Crosses processes as a number. A later launch asks with /normal for the foreground,
+        /// with /quit for a forced shutdown and with /startup for the background.
+        /// </summary>
         public enum ActivationType {
 			ACTIVATION_NORMAL,
 			ACTIVATION_QUIT,
 			ACTIVATION_NO_UI,
 			ACTIVATION_UI_CRASHED,
-			ACTIVATION_COMMUNICATION_ERROR
+			ACTIVATION_COMMUNICATION_ERROR,
+			Normal = ACTIVATION_NORMAL,
+			ActivationRequestedForeground = ACTIVATION_NORMAL,
+			Quit = ACTIVATION_QUIT,
+			ForceShutdownApplication = ACTIVATION_QUIT,
+			WindowsStartup = ACTIVATION_NO_UI,
+			ActivationRequestedBackground = ACTIVATION_NO_UI
 		}
 
         public const int WM_SCR_ACTIVATE = 0x0400 + 0x0091;
@@ -146,14 +156,17 @@ namespace Brimerix.UiCommon
             source.AddHook(wndProc);
         }
 
-        public delegate void OnStringMessageDelegate(string type, string message);
+        public delegate void OnStringMessageDelegate(string message);
         public event OnStringMessageDelegate OnStringMessage;
 
-        private const string STRING_MESSAGE_SEPERATOR = ";;;";
-
-        public static void SendStringMessageToFirstInstance(string type, string message)
+        /// <summary>
+        /// Returns true when a window of the first instance was found and given the message.
+        /// </summary>
+        public static bool SendStringMessageToFirstInstance(string message)
         {
-            InvokeOnAnotherWindow(null, (hwnd) => IpcTextMessenger.SendMessage(hwnd, type + STRING_MESSAGE_SEPERATOR + message));
+            bool sent = false;
+            InvokeOnAnotherWindow(null, (hwnd) => { IpcTextMessenger.SendMessage(hwnd, message); sent = true; });
+            return sent;
         }
 
 		IntPtr wndProc(IntPtr hwnd, int msg, IntPtr wparam, IntPtr lparam, ref bool handled)
@@ -163,10 +176,9 @@ namespace Brimerix.UiCommon
 				case IpcTextMessenger.WM_COPYDATA:
 					string s = IpcTextMessenger.DecodeMessage(lparam);
 					Logger.Log("Message received from another instance: " + s);
-                    var parts = s.Split(new string[] { STRING_MESSAGE_SEPERATOR }, StringSplitOptions.None);
                     if (OnStringMessage != null)
                     {
-                        OnStringMessage(parts[0], parts[1]);
+                        OnStringMessage(s);
                     }
 					break;
 				case WM_SCR_ACTIVATE:

@@ -59,10 +59,12 @@ namespace Brimerix.WebPhoneClient
             }
 
             LoggerInitializer.Init(false);
+            Singleton<ExceptionHandler>.Instance.QuitApp = () => QuitApp(true);
             ClassContainer.Register(null);
             _modeProvider = ClassContainer.Instance().Resolve<FgBgModeProvider>();
 
             var cmdLineHandler = ClassContainer.Instance().Resolve<CmdLineHandler>();
+            cmdLineHandler.OnQuitCommand = QuitApp;
             // Messages from later launches go to the same handler as this launch's arguments.
             Singleton<ProcessUtils>.Instance.SetStringMessageHandler(cmdLineHandler);
             foreach (string message in e.Args)
@@ -115,8 +117,9 @@ namespace Brimerix.WebPhoneClient
                             return;
                         }
 
+                        _closingUwp = true;
                         var uwpTerminator = ClassContainer.Instance().Resolve<UwpTerminator>();
-                        uwpTerminator.TerminateUwp();
+                        await uwpTerminator.TerminateUwp();
                         QuitApp();
 
                         return;

@@ -325,11 +325,15 @@ namespace Brimerix.WebPhoneClient
         }
 
         /// <summary>
-        /// Requires InitSingleInstanceIpc to have left the window open; after /quit or /preinstall
-        /// it is null.
+        /// Does nothing when InitSingleInstanceIpc closed the window (after /quit or /preinstall),
+        /// since no later launch can reach this process then.
         /// </summary>
         public void SetStringMessageHandler(CmdLineHandler cmdLineHandler)
         {
+            if (_singletonWindow == null)
+            {
+                return;
+            }
             _singletonWindow.OnStringMessage += async message =>
             {
                 Logger.Log($"{nameof(SingleInstanceIpcWindow.OnStringMessage)}: {nameof(message)}={message}");

@@ -13,7 +13,7 @@ namespace Brimerix.WebPhoneClient.UI
         public static Action ThemeChanged;
 
         private static readonly string DARK_THEME_PATH = "/Resources/AppResourceDictionaryDark.xaml";
-        private static readonly string LIGHT_THEME_PATH = "/Resources/AppResourceDictionaryDark.xaml";
+        private static readonly string LIGHT_THEME_PATH = "/Resources/AppResourceDictionaryLight.xaml";
         private static readonly string THEME_KEY = "Theme";
 
         public static bool IsDarkMode
@@ -62,7 +62,8 @@ namespace Brimerix.WebPhoneClient.UI
             var settings = new UISettings();
             var clr = settings.GetColorValue(UIColorType.Foreground);
             Logger.Log($"clr={clr}");
-            return UiUtils.IsDarkColor(clr.R, clr.G, clr.B);
+            // Windows draws light text in its dark mode.
+            return !UiUtils.IsDarkColor(clr.R, clr.G, clr.B);
         }
     }
 }
