@@ -37,6 +37,27 @@ namespace Brimerix.UiCommon
             impl.Log(level, Path.GetFileNameWithoutExtension(file), $"{mtd}: {message}");
         }
 
+        /// <summary>
+        /// A line from the MagicMove feature, at its own level mapped to the native one.
+        /// </summary>
+        public static void Log(MagicMove.LogLevel level, string message, [CallerMemberName] string mtd = "", [CallerFilePath] string file = "")
+        {
+            Log(ToLevel(level), message, mtd, file);
+        }
+
+        private static level_enum ToLevel(MagicMove.LogLevel level)
+        {
+            switch (level)
+            {
+                case MagicMove.LogLevel.Trace: return level_enum.trace;
+                case MagicMove.LogLevel.Debug: return level_enum.debug;
+                case MagicMove.LogLevel.Info: return level_enum.info;
+                case MagicMove.LogLevel.Warning: return level_enum.warn;
+                case MagicMove.LogLevel.Error: return level_enum.error;
+                default: return level_enum.critical;
+            }
+        }
+
         public static void LogFunction([CallerMemberName] string mtd = "", [CallerFilePath] string file = "")
         {
             Log(level_enum.debug, "called", mtd, file);

@@ -1,6 +1,6 @@
 using Castle.MicroKernel.Registration;
 using Castle.Windsor;
-using Hotspot;
+using Brimerix.WebPhoneClient.Plugins.Hotspot;
 using Intel.PubSub.concrete;
 using Brimerix.UiCommon;
 using Microsoft.Extensions.Logging;

@@ -1,4 +1,3 @@
-using GalleryLogic;
 using MagicMove.Services;
 using MagicMoveLogic;
 using MagicMoveLogic.Triggers;
