@@ -7,6 +7,7 @@ using Brimerix.Model;
 using Brimerix.Swig.bluetooth;
 using Brimerix.UiCommon;
 using Brimerix.WebPhoneClient.Handsfree;
+using Brimerix.WebPhoneClient.Input;
 using Brimerix.WebPhoneClient.Log;
 using Brimerix.WebPhoneClient.Plugins;
 using Brimerix.WebPhoneClient.RegistryUtils;
@@ -48,7 +49,7 @@ namespace Brimerix.WebPhoneClient
             _factory.Resolve<IIpcConnectableDuplexPipe>().ConnectionStateChanged += Pipe_ConnectionStateChanged;
             // Resolving with the result unused only creates the instance, so whatever it hooks up
             // in its constructor is in place from here on.
-            _factory.Resolve<Brimerix.Input.DriverIpcHandler>();
+            _factory.Resolve<DriverIpcHandler>();
             _factory.Resolve<FeatureMonitorIpcHandler>();
             _factory.Resolve<FocusAssist>();
             _factory.Resolve<WindowToForegroundHandler>();

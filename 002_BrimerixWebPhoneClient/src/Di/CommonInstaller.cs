@@ -2,7 +2,7 @@ using Castle.Windsor;
 using Castle.MicroKernel.Registration;
 using Brimerix.DI;
 using Brimerix.Factory;
-using Brimerix.Input;
+using Brimerix.WebPhoneClient.Input;
 using Brimerix.Ipc;
 using Brimerix.Win32;
 using Castle.MicroKernel.Context;

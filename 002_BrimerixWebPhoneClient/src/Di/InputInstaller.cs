@@ -5,12 +5,11 @@ using Brimerix.Swig.audio;
 using Brimerix.Swig.bluetooth;
 using Brimerix.Input;
 using Brimerix.Win32.Hooks;
-using InputWrapperDesktop;
+using Brimerix.WebPhoneClient.Input;
 using Brimerix.Swig.input;
 using Brimerix.Swig.common;
 using Castle.MicroKernel;
 using Castle.MicroKernel.Handlers;
-using Brimerix.Input.Recovery;
 using Castle.MicroKernel.SubSystems.Configuration;
 
 namespace Brimerix.WebPhoneClient.Di
@@ -37,6 +36,7 @@ namespace Brimerix.WebPhoneClient.Di
             container.Register(Component.For<ICursorHandler>().ImplementedBy<CursorHandler>());
             container.Register(Component.For<IInputCapturer>().ImplementedBy<InputCapturer>());
             container.Register(Component.For<IInputSender>().ImplementedBy<InputSender>());
+            container.Register(Component.For<CursorAdjuster>());
             container.Register(Component.For<InputCapturerProxy>());
             container.Register(Component.For<InputSenderProxy>());
             container.Register(Component.For<InputFocusAnalyzer>());

@@ -23,6 +23,7 @@ namespace Brimerix.WebPhoneClient.Input
 
         public event EventHandler<RawInputEventArgs> Input;
         public Rectangle ScreenRectangle { get; private set; }
+        public string WindowTitle { get; set; } = Resources.CapturingWindowTitle;
 
         public CapturingWindow(IScreenApi screenApi)
         {
@@ -40,7 +41,7 @@ namespace Brimerix.WebPhoneClient.Input
 
             _window = new Window
             {
-                Title = Resources.CapturingWindowTitle,
+                Title = WindowTitle,
                 Width = 0,
                 Height = 0,
                 Left = 0,

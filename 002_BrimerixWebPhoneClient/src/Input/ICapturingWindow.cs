@@ -11,6 +11,11 @@ namespace Brimerix.WebPhoneClient.Input
         event EventHandler<RawInputEventArgs> Input;
 
         /// <summary>
+        /// The title the window gets when it is created
+        /// </summary>
+        string WindowTitle { get; set; }
+
+        /// <summary>
         /// creates the window to capture input
         /// </summary>
         /// <returns>the handle to the window</returns>

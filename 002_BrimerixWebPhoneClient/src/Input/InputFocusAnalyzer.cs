@@ -57,17 +57,19 @@ namespace Brimerix.WebPhoneClient.Input
             // Check if the mouse moved past the left/right/top/bottom of the screen rectangle. If it did then start sending.
             switch (_capturer.Edge)
             {
-                // The comparisons are strict, so a point exactly on the rectangle's edge or on its
-                // Top/Bottom (or Left/Right) bounds does not start forwarding. For example, with
-                // Right = 1919, xx = 1919 does not trigger and xx = 1920 does.
+                // Forwarding starts at the first pixel past the rectangle. Right and Bottom lie one
+                // past its last pixel, so with a width of 1920 (Right = 1920) xx = 1919 does not
+                // trigger and xx = 1920 does; past Left it starts at Left - 1, past Top at Top - 1.
+                // The checks along the edge are strict, so a point on the Top/Bottom (or
+                // Left/Right) bounds does not start forwarding.
                 case DeviceLayout.Edge.Left:
-                    sendMouse = xx > _screen.ScreenRectangle.Right && yy > _screen.ScreenRectangle.Top && yy < _screen.ScreenRectangle.Bottom;
+                    sendMouse = xx >= _screen.ScreenRectangle.Right && yy > _screen.ScreenRectangle.Top && yy < _screen.ScreenRectangle.Bottom;
                     break;
                 case DeviceLayout.Edge.Right:
                     sendMouse = xx < _screen.ScreenRectangle.Left && yy > _screen.ScreenRectangle.Top && yy < _screen.ScreenRectangle.Bottom;
                     break;
                 case DeviceLayout.Edge.Top:
-                    sendMouse = yy > _screen.ScreenRectangle.Bottom && xx > _screen.ScreenRectangle.Left && xx < _screen.ScreenRectangle.Right;
+                    sendMouse = yy >= _screen.ScreenRectangle.Bottom && xx > _screen.ScreenRectangle.Left && xx < _screen.ScreenRectangle.Right;
                     break;
                 case DeviceLayout.Edge.Bottom:
                     sendMouse = yy < _screen.ScreenRectangle.Top && xx > _screen.ScreenRectangle.Left && xx < _screen.ScreenRectangle.Right;

@@ -13,8 +13,8 @@ namespace Brimerix.WebPhoneClient.Input
     internal class InputSenderProxy : BaseAppServiceMessageHandler
     {
         /// <summary>
-        /// Exposes StopSendingMouse to IPC callers, matched by the method name in the "function"
-        /// field.
+        /// Exposes Start, Stop and StopSendingMouse to IPC callers, matched by the method name in
+        /// the "function" field.
         /// </summary>
         private readonly IInputSender _sender;
 
@@ -26,7 +26,7 @@ namespace Brimerix.WebPhoneClient.Input
 
         /// <summary>
         /// A missing function, an unknown function or a missing parameter returns with no response.
-        /// Only a successful dispatch replies, and it always returns result 0.
+        /// A dispatch replies result 0, or -1 when Start fails.
         /// </summary>
         protected override async Task HandleMessageImpl(ValueSet message, System.Func<ValueSet, Task> response)
         {
@@ -43,6 +43,27 @@ namespace Brimerix.WebPhoneClient.Input
 
             switch (func)
             {
+                case nameof(_sender.Start):
+                    // Expects param1 to be a ValueSet holding "isIos" (bool) and "wakeupTimeout"
+                    // (int, milliseconds between keep-alive moves; 0 for none).
+                    if (!message.TryGetValueTyped("param1", out ValueSet startParameters))
+                    {
+                        Logger.Log(level_enum.Error, "No param1");
+                        return;
+                    }
+
+                    if (!startParameters.TryGetValueTyped("isIos", out bool isIos) ||
+                        !startParameters.TryGetValueTyped("wakeupTimeout", out int wakeupTimeout))
+                    {
+                        Logger.Log(level_enum.Error, "No isIos or wakeupTimeout");
+                        return;
+                    }
+
+                    succeess = _sender.Start(isIos, wakeupTimeout);
+                    break;
+                case nameof(_sender.Stop):
+                    _sender.Stop();
+                    break;
                 case nameof(_sender.StopSendingMouse):
                     // Expects param1 to be a ValueSet holding an int under "value", which is the
                     // release coordinate along the edge.
