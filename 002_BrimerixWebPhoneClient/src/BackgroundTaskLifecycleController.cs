@@ -137,8 +137,9 @@ namespace Brimerix.WebPhoneClient
         {
             Logger.LogFunction();
 
-            // Disposed outside the lock, so a Start still waiting for a connection or
-            // disconnection is released and the lock can be taken.
+            // Cancelled outside the lock, so a Start still waiting for a connection or
+            // disconnection is released and the lock can be taken; then disposed.
+            _startCancellationSource?.Cancel();
             _startCancellationSource?.Dispose();
             _startCancellationSource = null;
 

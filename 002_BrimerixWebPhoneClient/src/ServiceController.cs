@@ -3,7 +3,6 @@ using Brimerix.Factory;
 using Brimerix.Input;
 using Brimerix.InputWrapper;
 using Brimerix.Ipc;
-using Brimerix.Model;
 using Brimerix.Swig.bluetooth;
 using Brimerix.UiCommon;
 using Brimerix.WebPhoneClient.Handsfree;

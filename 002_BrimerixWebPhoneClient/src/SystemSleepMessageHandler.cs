@@ -5,6 +5,7 @@ using Brimerix.Ipc;
 using Brimerix.Tasks;
 using Brimerix.Threading;
 using Brimerix.UiCommon;
+using Brimerix.Win32;
 using System;
 using System.Threading.Tasks;
 using Windows.Foundation.Collections;

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using Brimerix.UiCommon;
 using Brimerix.PluginManager;
 using Brimerix.Ipc;
+using Brimerix.Os;
 
 namespace Brimerix.WebPhoneClient
 {

@@ -34,5 +34,43 @@ namespace Brimerix.WebPhoneClient.Properties
         internal static string TrayIconBalloonText => ResourceManager.GetString("TrayIconBalloonText", Culture);
 
         internal static string CapturingWindowTitle => ResourceManager.GetString("CapturingWindowTitle", Culture);
+
+        internal static string CallWindowTitle => ResourceManager.GetString("CallWindowTitle", Culture);
+
+        internal static string CallWindowStatusIncoming => ResourceManager.GetString("CallWindowStatusIncoming", Culture);
+
+        internal static string CallWindowStatusDialing => ResourceManager.GetString("CallWindowStatusDialing", Culture);
+
+        internal static string CallWindowStatusTalking => ResourceManager.GetString("CallWindowStatusTalking", Culture);
+
+        internal static string CallWindowStatusHeld => ResourceManager.GetString("CallWindowStatusHeld", Culture);
+
+        internal static string CallWindowStatusEnded => ResourceManager.GetString("CallWindowStatusEnded", Culture);
+
+        internal static string CallWindowStatusLost => ResourceManager.GetString("CallWindowStatusLost", Culture);
+
+        internal static string CallWindowMute => ResourceManager.GetString("CallWindowMute", Culture);
+
+        internal static string CallWindowUnmute => ResourceManager.GetString("CallWindowUnmute", Culture);
+
+        internal static string CallWindowHold => ResourceManager.GetString("CallWindowHold", Culture);
+
+        internal static string CallWindowResume => ResourceManager.GetString("CallWindowResume", Culture);
+
+        internal static string CallWindowAudioToPhone => ResourceManager.GetString("CallWindowAudioToPhone", Culture);
+
+        internal static string CallWindowAudioToPc => ResourceManager.GetString("CallWindowAudioToPc", Culture);
+
+        internal static string CallWindowKeypad => ResourceManager.GetString("CallWindowKeypad", Culture);
+
+        internal static string CallWindowHangup => ResourceManager.GetString("CallWindowHangup", Culture);
+
+        internal static string CallWindowConnecting => ResourceManager.GetString("CallWindowConnecting", Culture);
+
+        internal static string CallWindowCancel => ResourceManager.GetString("CallWindowCancel", Culture);
+
+        internal static string CallWindowRetry => ResourceManager.GetString("CallWindowRetry", Culture);
+
+        internal static string CallWindowDismiss => ResourceManager.GetString("CallWindowDismiss", Culture);
     }
 }

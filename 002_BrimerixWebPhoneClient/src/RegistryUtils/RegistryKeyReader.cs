@@ -2,7 +2,6 @@ using Brimerix.UiCommon;
 using Windows.Foundation.Collections;
 using System.Linq;
 using Microsoft.Win32;
-using Brimerix.Sysinfo;
 using Windows.ApplicationModel;
 
 namespace Brimerix.WebPhoneClient.RegistryUtils
