@@ -62,7 +62,7 @@ namespace Brimerix.Swig.audio
             {
                 _started = true;
             }
-            onDone(new error_code());
+            onDone(new error_code(0));
         }
 
         public void stop()

@@ -8,7 +8,7 @@ namespace Brimerix.WebPhoneClient.Input
     {
         public Rectangle GetVirtualScreenRect()
         {
-            return SystemInformation.VirtualScreen;
+            return System.Windows.Forms.SystemInformation.VirtualScreen;
         }
 
         public Rectangle GetPrimaryScreenRect()
