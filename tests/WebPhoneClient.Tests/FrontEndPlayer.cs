@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using Brimerix.WebPhoneClient;
 using Brimerix.WebPhoneClient.Di;
+using Castle.MicroKernel.Registration;
 using FrontEnd;
 using Windows.ApplicationModel.AppService;
 using Windows.Foundation.Collections;
@@ -25,7 +26,8 @@ namespace WebPhoneClient.Tests
         private readonly ConcurrentDictionary<string, AppServiceConnection> _connections = new ConcurrentDictionary<string, AppServiceConnection>();
         private readonly BlockingCollection<Tuple<string, ValueSet>> _received = new BlockingCollection<Tuple<string, ValueSet>>();
 
-        public FrontEndPlayer()
+        /// <param name="extra">Installers run after the program's own, e.g. for a double of a WPF-bound component.</param>
+        public FrontEndPlayer(params IWindsorInstaller[] extra)
         {
             foreach (var service in new[] { Main, LifeCycle, Background, StartTrigger })
             {
@@ -34,7 +36,7 @@ namespace WebPhoneClient.Tests
             while (PackagedFrontEnd.Launches.TryDequeue(out _))
             {
             }
-            ClassContainer.Register();
+            ClassContainer.Register(extra);
         }
 
         /// <summary>The front end's answer to each message the program sends; none by default.</summary>
