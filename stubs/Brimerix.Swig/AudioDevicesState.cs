@@ -15,29 +15,11 @@ namespace Brimerix.Swig.audio
         Streaming = 2
     }
 
-    /// <summary>A handle on a signal that carries an AudioState; each handle is disposed on its own.</summary>
-    public class SignalAudioStateCallback : IDisposable
+    /// <summary>A handle on a signal that carries an AudioState.</summary>
+    public class SignalAudioStateCallback : SignalCallback<AudioState>
     {
-        private readonly Signal<AudioState> _signal;
-        private bool _disposed;
-
-        internal SignalAudioStateCallback(Signal<AudioState> signal)
+        internal SignalAudioStateCallback(Signal<AudioState> signal) : base(signal)
         {
-            _signal = signal;
-        }
-
-        public connection connect(Action<AudioState> slot)
-        {
-            if (_disposed)
-            {
-                throw new ObjectDisposedException(nameof(SignalAudioStateCallback));
-            }
-            return _signal.Connect(slot);
-        }
-
-        public void Dispose()
-        {
-            _disposed = true;
         }
     }
 

@@ -64,22 +64,22 @@ namespace Brimerix.Swig.common
         }
     }
 
-    /// <summary>A handle on a signal that carries a bool; each handle is disposed on its own.</summary>
-    public class SignalBoolCallback : IDisposable
+    /// <summary>A handle on a signal; each handle is disposed on its own.</summary>
+    public abstract class SignalCallback<T> : IDisposable
     {
-        private readonly Signal<bool> _signal;
+        private readonly Signal<T> _signal;
         private bool _disposed;
 
-        internal SignalBoolCallback(Signal<bool> signal)
+        internal SignalCallback(Signal<T> signal)
         {
             _signal = signal;
         }
 
-        public connection connect(Action<bool> slot)
+        public connection connect(Action<T> slot)
         {
             if (_disposed)
             {
-                throw new ObjectDisposedException(nameof(SignalBoolCallback));
+                throw new ObjectDisposedException(GetType().Name);
             }
             return _signal.Connect(slot);
         }
@@ -87,6 +87,14 @@ namespace Brimerix.Swig.common
         public void Dispose()
         {
             _disposed = true;
+        }
+    }
+
+    /// <summary>A handle on a signal that carries a bool.</summary>
+    public class SignalBoolCallback : SignalCallback<bool>
+    {
+        internal SignalBoolCallback(Signal<bool> signal) : base(signal)
+        {
         }
     }
 }
