@@ -43,6 +43,9 @@ namespace Brimerix.WebPhoneClient
             manager.start(false);
             manager.enablePeerScans(false);
             _factory.Resolve<HidIpcHandlerBindings>().Init();
+            // The tray mediator subscribes to the pipe in its constructor, so it is created first and
+            // sees the first connection too.
+            _factory.Resolve<ITrayIconMediator>();
             // Subscribed before the remaining services are resolved, so a connection made during
             // startup still starts the tray icon and senders.
             _factory.Resolve<IIpcConnectableDuplexPipe>().ConnectionStateChanged += Pipe_ConnectionStateChanged;

@@ -1,7 +1,7 @@
 // Stand-in for the native core's Bluetooth peer manager (Brimerix.Swig.bluetooth, SWIG bindings of
 // the C++ core, which talks to the Bluetooth stack and to the phone-facing HID driver). There is no
-// Bluetooth stack or driver here: the manager keeps its state in memory, and the HID driver is the
-// version set in HidDriverVersion (null: not installed).
+// Bluetooth stack or driver here: starting and the peer scan switch do nothing, and the HID driver
+// is the version set in HidDriverVersion (null: not installed).
 using System;
 using Brimerix.Swig.common;
 
@@ -15,26 +15,17 @@ namespace Brimerix.Swig.bluetooth
         /// <summary>Win32 ERROR_REVISION_MISMATCH: the HID driver is older than required.</summary>
         public const int HID_DRIVER_OUTDATED = 1306;
 
-        public bool IsStarted { get; private set; }
-
-        public bool AutoConnect { get; private set; }
-
-        public bool PeerScansEnabled { get; private set; }
-
         /// <summary>The installed phone-facing HID driver's version; null when none is installed.</summary>
         public Version HidDriverVersion { get; set; }
 
-        public Version RequiredHidDriverVersion { get; set; } = new Version(1, 0);
+        public Version RequiredHidDriverVersion { get; } = new Version(1, 0);
 
         public void start(bool autoConnect)
         {
-            IsStarted = true;
-            AutoConnect = autoConnect;
         }
 
         public void enablePeerScans(bool enable)
         {
-            PeerScansEnabled = enable;
         }
 
         /// <summary>0 when the installed HID driver is at least the required version.</summary>

@@ -13,11 +13,11 @@ namespace Brimerix.Swig.common
             _value = value;
         }
 
-        public bool Disposed { get; private set; }
+        private bool _disposed;
 
         public int value()
         {
-            if (Disposed)
+            if (_disposed)
             {
                 throw new ObjectDisposedException(nameof(error_code));
             }
@@ -26,7 +26,7 @@ namespace Brimerix.Swig.common
 
         public void Dispose()
         {
-            Disposed = true;
+            _disposed = true;
         }
     }
 }

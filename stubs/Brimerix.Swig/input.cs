@@ -102,11 +102,8 @@ namespace Brimerix.Swig.input
     /// <summary>The native end of the HID driver's IPC. There is no driver here; it only starts.</summary>
     public class HidIpcHandler
     {
-        public bool IsStarted { get; private set; }
-
         public void start()
         {
-            IsStarted = true;
         }
     }
 }

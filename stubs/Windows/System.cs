@@ -1,5 +1,6 @@
 // Stand-in for Windows' own launcher (Windows.System.Launcher, WinRT): opens a file or a folder
-// with the machine's own default opener.
+// with the machine's own default opener. Also stands for Windows' process diagnostics
+// (Windows.System.Diagnostics.ProcessDiagnosticInfo, AppDiagnosticInfo).
 using System.Diagnostics;
 using System.Threading.Tasks;
 using Windows.Storage;

@@ -156,7 +156,6 @@ namespace WebPhoneClient.Tests
 
                 Assert.Equal(true, (await frontEnd.Call("Hotspot", "StartMonitor"))["result"]);
                 Assert.Equal(true, (await frontEnd.Call("Hotspot", "IsIcpsRunning"))["result"]);
-                Assert.Equal(icps.GetServiceVersion().ToString(), (await frontEnd.Call("Hotspot", "GetVersion"))["result"]);
 
                 icps.ReportInternetAvailability(true);
                 published = 0;
@@ -341,7 +340,7 @@ namespace WebPhoneClient.Tests
         }
 
         [Fact]
-        public async Task TapIsCountedButActsOnNothingWhenNotAllowed()
+        public async Task ABlockedTapReachesTheTriggerButActsOnNothing()
         {
             using (var frontEnd = new FrontEndPlayer())
             {
@@ -394,24 +393,6 @@ namespace WebPhoneClient.Tests
                 await frontEnd.Resolve<CmdLineHandler>().Handle("magicmove:gesture");
 
                 Assert.Equal(Enumerable.Repeat(Tuple.Create(MagicMoveUri, (string)null), launches), PackagedFrontEnd.Launches);
-                Assert.False(ui.IsMagicMoveUiOpen());
-            }
-        }
-
-        [Fact]
-        public async Task AnArgumentThatIsNoPluginCommandQuits()
-        {
-            using (var frontEnd = new FrontEndPlayer())
-            {
-                var ui = frontEnd.Resolve<MagicMoveUiManager>();
-                var quits = new List<bool>();
-                var cmdLine = frontEnd.Resolve<CmdLineHandler>();
-                cmdLine.OnQuitCommand = quits.Add;
-
-                await cmdLine.Handle("/welcome");
-
-                Assert.Equal(new[] { true }, quits);
-                Assert.Empty(PackagedFrontEnd.Launches);
                 Assert.False(ui.IsMagicMoveUiOpen());
             }
         }

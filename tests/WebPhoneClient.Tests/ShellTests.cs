@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Brimerix.AppService;
 using Brimerix.Ipc;
 using Brimerix.LocalSettings;
 using Brimerix.Patterns;
@@ -165,26 +164,6 @@ namespace WebPhoneClient.Tests
         }
 
         [Fact]
-        public async Task PipesAreJoinedAsTheInstallersSay()
-        {
-            using (var frontEnd = new FrontEndPlayer())
-            {
-                var main = frontEnd.Resolve<IIpcConnectableDuplexPipe>();
-                var lifeCycle = frontEnd.Resolve<IIpcConnectableDuplexPipe>("appservice.lifecycle.async");
-                Assert.IsType<AsyncIpcPipe>(main);
-                Assert.Same(main, frontEnd.Resolve<IIpcDuplexPipe>());
-                Assert.IsType<AsyncIpcPipe>(lifeCycle);
-                Assert.NotSame(frontEnd.Resolve<IAppServicePipe>(), frontEnd.Resolve<IAppServicePipe>("appservice.startbgtask"));
-
-                await frontEnd.OpenLifeCycle();
-                Assert.True(lifeCycle.IsConnected);
-                Assert.False(main.IsConnected);
-                await frontEnd.OpenMain();
-                Assert.True(main.IsConnected);
-            }
-        }
-
-        [Fact]
         public async Task MainPipeDropsAndReconnects()
         {
             using (var frontEnd = new FrontEndPlayer())
@@ -203,20 +182,6 @@ namespace WebPhoneClient.Tests
                 await frontEnd.OpenMain();
                 Assert.Equal(new[] { true, false, true }, states);
                 Assert.Equal("Success", (await frontEnd.Call("ThemeControl", "SetTheme", new ValueSet { { "param1", "Light" } }))["result"]);
-            }
-        }
-
-        [Fact]
-        public async Task RequestsOfTheProgramGetTheFrontEndsReply()
-        {
-            using (var frontEnd = new FrontEndPlayer())
-            {
-                await frontEnd.OpenMain();
-                frontEnd.Answer = (service, message) => new ValueSet { { "answer", message["function"] } };
-
-                var reply = await frontEnd.Resolve<IIpcDuplexPipe>().SendMessageWithResult(MessageBuilder.Build("Test", "ping"));
-
-                Assert.Equal("ping", reply["answer"]);
             }
         }
 

@@ -16,9 +16,6 @@ namespace Brimerix.WebPhoneClient.TrayIcon
     {
         private TrayIconManager _trayIcon;
         private IIpcConnectableDuplexPipe _pipe;
-        /// <summary>
-        /// This field is never assigned, so OnPipeConnected never cancels the balloon through it.
-        /// </summary>
         private bool _fgMode=false;
 
         public TrayIconMediator(IIpcConnectableDuplexPipe pipe, TrayIconManager trayIcon, FgBgModeProvider modeProvider)
@@ -52,6 +49,7 @@ namespace Brimerix.WebPhoneClient.TrayIcon
         private void OnForegroundModeChanged(FgBgModeProvider.UiMode mode)
         {
             Logger.Log($"Mode is {mode}");
+            _fgMode = mode == FgBgModeProvider.UiMode.Foreground;
             if (mode == FgBgModeProvider.UiMode.Background)
             {
                 ResetNotificationCount();

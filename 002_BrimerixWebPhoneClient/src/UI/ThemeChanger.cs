@@ -54,7 +54,7 @@ namespace Brimerix.WebPhoneClient.UI
 
         private static Uri GetThemeUri()
         {
-            return new Uri(IsDarkTheme() ? DARK_THEME_PATH : LIGHT_THEME_PATH, UriKind.Relative);
+            return new Uri(IsDarkMode ? DARK_THEME_PATH : LIGHT_THEME_PATH, UriKind.Relative);
         }
 
         private static bool IsDarkTheme()
