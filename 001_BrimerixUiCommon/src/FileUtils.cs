@@ -34,25 +34,28 @@ namespace Brimerix.UiCommon
             if (string.IsNullOrEmpty(sourceFile) || string.IsNullOrEmpty(destinationFile))
                 return;
 
+            bool destinationCreated = false;
             try
             {
-                // The source is closed before it is deleted because the file cannot be removed
-                // while its stream is still open.
                 using (var sourceStream = File.Open(sourceFile, FileMode.Open))
                 {
                     using (var destinationStream = File.Create(destinationFile))
                     {
+                        destinationCreated = true;
                         await sourceStream.CopyToAsync(destinationStream);
                         sourceStream.Close();
-                        File.Delete(sourceFile);
                     }
                 }
+                // The source is deleted only once both streams are closed: the file cannot be
+                // removed while its stream is open, and the copy is then written out in full.
+                File.Delete(sourceFile);
             }
             catch (Exception)
             {
-                // On any failure the partial copy is removed, so a failed move never leaves a
-                // half-written destination; the source is kept and the exception is rethrown.
-                if (File.Exists(destinationFile))
+                // On any failure the copy this move made is removed, so a failed move never leaves
+                // a half-written destination, nor removes one it did not write; the source is kept
+                // and the exception is rethrown.
+                if (destinationCreated && File.Exists(destinationFile))
                     File.Delete(destinationFile);
                 Logger.Log("Problem moving " + sourceFile + " to " + destinationFile);
                 throw;

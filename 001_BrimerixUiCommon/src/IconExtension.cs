@@ -24,9 +24,8 @@ namespace Brimerix.UiCommon
         {
             var decoder = BitmapDecoder.Create(new System.Uri(this.Source), BitmapCreateOptions.DelayCreation, BitmapCacheOption.Default);
 
-            // SingleOrDefault throws if more than one frame has the exact width; when none match,
-            // the smallest frame is used.
-            var bestMatch = decoder.Frames.SingleOrDefault(f => f.Width == this.Size);
+            // The first frame with the exact width is used; when none match, the smallest frame.
+            var bestMatch = decoder.Frames.FirstOrDefault(f => f.Width == this.Size);
             if (bestMatch == null)
                 bestMatch = decoder.Frames.OrderBy(f => f.Width).First();
 

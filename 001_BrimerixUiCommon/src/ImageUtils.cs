@@ -47,10 +47,11 @@ namespace Brimerix.UiCommon
             System.Drawing.Bitmap bmp;
 
             using (var ms = new MemoryStream(imageBytes))
+            using (var image = System.Drawing.Image.FromStream(ms))
             {
                 // The image is copied into a new Bitmap before the stream is disposed, because an
                 // Image read from a stream needs that stream to stay open.
-                bmp = new System.Drawing.Bitmap(System.Drawing.Image.FromStream(ms));
+                bmp = new System.Drawing.Bitmap(image);
             }
             return bmp;
         }
@@ -89,32 +90,32 @@ namespace Brimerix.UiCommon
             if (data == null || data.Length == 0)
                 return null;
 
-            System.Drawing.Image img;
-            using (var ms = new MemoryStream(data))
-            {
-                // The returned Image still refers to the disposed stream, so later operations that
-                // read from it may fail.
-                img = System.Drawing.Image.FromStream(ms);
-            }
-            return img;
+            // The stream is left open, because the returned Image reads from it for as long as it
+            // lives; a MemoryStream holds nothing that needs disposing.
+            return System.Drawing.Image.FromStream(new MemoryStream(data));
         }
 
         public static bool SaveImageDataToFile(byte[] data, string path, System.Drawing.Imaging.ImageFormat format)
         {
             try
             {
-                // FileMode.Create truncates an existing file, so a failed decode can leave an
-                // empty file at the path.
-                using (FileStream fs = new FileStream(path, FileMode.Create))
+                // The data is decoded before FileMode.Create truncates or creates the file, so data
+                // that is no image leaves no empty file at the path.
+                using (MemoryStream ms = new MemoryStream(data))
                 {
-                    using (MemoryStream ms = new MemoryStream(data))
+                    using (var img = System.Drawing.Image.FromStream(ms))
                     {
-                        using (var img = System.Drawing.Image.FromStream(ms))
+                        using (FileStream fs = new FileStream(path, FileMode.Create))
                         {
                             img.Save(fs, format);
                         }
                     }
                 }
+            }
+            catch (ArgumentException ex)
+            {
+                Logger.Log(level_enum.L_WARNING, $"can't save image data to file: {ex}");
+                return false;
             }
             catch (System.Runtime.InteropServices.ExternalException ex)
             {
@@ -183,6 +184,8 @@ namespace Brimerix.UiCommon
                 // padding, e.g. 10x2 gives 80 bytes.
                 bitmapData = new byte[bitmapData_.Width * bitmapData_.Height * 4];
                 System.Runtime.InteropServices.Marshal.Copy(bitmapData_.Scan0, bitmapData, 0, bitmapData.Length);
+                bitmap.UnlockBits(bitmapData_);
+                bitmap.Dispose();
             }
 
             return bitmapData;
@@ -196,8 +199,9 @@ namespace Brimerix.UiCommon
         public static byte[] getBmpBufferFromByteBufferImage(byte[] data, out int width, out int height)
         {
             using (MemoryStream ms = new MemoryStream(data))
+            using (var image = System.Drawing.Image.FromStream(ms))
+            using (Bitmap bitmap = new Bitmap(image))
             {
-                Bitmap bitmap = new Bitmap(System.Drawing.Image.FromStream(ms));
                 bitmap.MakeTransparent();
                 var bitmapData_ = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height),
                         System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
@@ -205,6 +209,7 @@ namespace Brimerix.UiCommon
                 height = bitmapData_.Height;
                 byte[] bitmapData = new byte[bitmapData_.Width * bitmapData_.Height * 4];
                 System.Runtime.InteropServices.Marshal.Copy(bitmapData_.Scan0, bitmapData, 0, bitmapData.Length);
+                bitmap.UnlockBits(bitmapData_);
                 return bitmapData;
             }
         }
@@ -221,8 +226,12 @@ namespace Brimerix.UiCommon
             // concurrent caches from colliding.
             string tempPath = Path.GetTempPath() + Guid.NewGuid().ToString() + ".png";
 
-            // A failed save is not checked, so the returned path may not hold a valid image.
-            SaveImageDataToFile(imgBytes, tempPath, format);
+            // A failed save returns an empty path, as for empty bytes.
+            if (!SaveImageDataToFile(imgBytes, tempPath, format))
+            {
+                deleteAction = () => { };
+                return string.Empty;
+            }
 
             // The caller owns cleanup: the temp file stays until deleteAction is invoked.
             deleteAction = () =>
@@ -302,13 +311,14 @@ namespace Brimerix.UiCommon
                 default:
                     break;
             }
-            // Children apply in order, so the flip is applied before the rotation.
+            // Children apply in order, so the rotation is applied before the flip, as the type names
+            // them.
             return new TransformGroup()
             {
                 Children = new System.Windows.Media.TransformCollection()
                 {
-                    scaleTransform,
-                    rotateTransform
+                    rotateTransform,
+                    scaleTransform
                 }
             };
         }

@@ -15,7 +15,7 @@ namespace Brimerix.UiCommon
         public static string[] SplitToSeperatedWords(string input)
         {
             // Prepare the software for international users https://msdn.microsoft.com/en-us/library/xstyd8xf(v=vs.110).aspx
-            string[] splitedString = System.Text.RegularExpressions.Regex.Split(input, @"[^\p{L}|\p{N}]", RegexOptions.CultureInvariant)
+            string[] splitedString = System.Text.RegularExpressions.Regex.Split(input, @"[^\p{L}\p{N}]", RegexOptions.CultureInvariant)
                                                                          .Where(s => s != string.Empty).ToArray();
 
             if(splitedString.Length == 0)
@@ -92,7 +92,8 @@ namespace Brimerix.UiCommon
 
         public static bool IsChineseCharacter(char chr)
         {
-            if (chr >= 0x4E00 && chr <= 0x2FA1F)
+            // The CJK ideographs a char can hold: the unified block and the compatibility block.
+            if ((chr >= 0x4E00 && chr <= 0x9FFF) || (chr >= 0xF900 && chr <= 0xFAFF))
                 return true;
             return false;
         }

@@ -28,7 +28,7 @@ namespace Brimerix.UiCommon
 
         public void LogPrivate(level_enum level, string tag, string line, string pii)
         {
-            Common.scremote_log(level, tag, PII(pii));
+            Common.scremote_log(level, tag, line + PII(pii));
         }
 
         public string PII<T>(T pii)

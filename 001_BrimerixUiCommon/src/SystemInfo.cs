@@ -12,11 +12,13 @@ namespace Brimerix.UiCommon
         {
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem");
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem"))
+                using (ManagementObjectCollection results = searcher.Get())
+                {
+                    object osCaption = results.OfType<ManagementObject>().Select(x => x.GetPropertyValue("Caption")).FirstOrDefault();
 
-                object osCaption = searcher.Get().OfType<ManagementObject>().Select(x => x.GetPropertyValue("Caption")).FirstOrDefault();
-
-                return osCaption !=null ? string.Format("{0} ({1})", (string)osCaption, Environment.OSVersion.Version.ToString()) : Environment.OSVersion.ToString();
+                    return osCaption !=null ? string.Format("{0} ({1})", (string)osCaption, Environment.OSVersion.Version.ToString()) : Environment.OSVersion.ToString();
+                }
             }
             catch (Exception)
             { }
@@ -28,11 +30,13 @@ namespace Brimerix.UiCommon
         {
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Name from Win32_Processor");
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Name from Win32_Processor"))
+                using (ManagementObjectCollection results = searcher.Get())
+                {
+                    object chipName = results.OfType<ManagementObject>().Select(x => x.GetPropertyValue("Name")).FirstOrDefault();
 
-                object chipName = searcher.Get().OfType<ManagementObject>().Select(x => x.GetPropertyValue("Name")).FirstOrDefault();
-
-                return (chipName != null) ? (string)chipName : string.Empty;
+                    return (chipName != null) ? (string)chipName : string.Empty;
+                }
             }
             catch (Exception)
             { }
@@ -44,7 +48,7 @@ namespace Brimerix.UiCommon
         {
             try
             {
-                var perfCount = new PerformanceCounter("Process", "% Processor Time", Process.GetCurrentProcess().ProcessName);
+                using (var perfCount = new PerformanceCounter("Process", "% Processor Time", Process.GetCurrentProcess().ProcessName))
                 if (perfCount != null)
                 {
                     CounterSample counter1 = perfCount.NextSample();
@@ -66,7 +70,7 @@ namespace Brimerix.UiCommon
         {
             try
             {
-                var perfCount = new PerformanceCounter("Process", "Working Set", Process.GetCurrentProcess().ProcessName);
+                using (var perfCount = new PerformanceCounter("Process", "Working Set", Process.GetCurrentProcess().ProcessName))
                 if (perfCount != null)
                 {
                     int workingSet = (int)(perfCount.NextValue() / (1024 * 1024)); // perf counter in Bytes, to convert to MB, need to div by (1024*1024)

@@ -11,7 +11,7 @@ namespace Brimerix.UiCommon
             DependencyProperty.RegisterAttached("FormattedText", typeof(string), typeof(TextBlock), new PropertyMetadata((string)string.Empty,
                 new PropertyChangedCallback((sender, e) =>
                 {
-                    var newTextValue = e.NewValue as string;
+                    var newTextValue = e.NewValue as string ?? string.Empty;
                     var textBlock = sender as TextBlock;
 
                     if (textBlock != null)

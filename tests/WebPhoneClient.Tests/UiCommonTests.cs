@@ -50,6 +50,7 @@ namespace WebPhoneClient.Tests
             Assert.True(StringSearchUtil.IsKoreanCharacter('한'));
             Assert.False(StringSearchUtil.IsKoreanCharacter('a'));
             Assert.True(StringSearchUtil.IsChineseCharacter('中'));
+            Assert.False(StringSearchUtil.IsChineseCharacter('한'));
             Assert.Equal("ㅎㅏㄴㄱㅜㄱ", StringSearchUtil.DecomposeKoreanSyllabels("한국"));
         }
 
@@ -92,6 +93,12 @@ namespace WebPhoneClient.Tests
 
             await Assert.ThrowsAnyAsync<IOException>(() => FileUtils.MoveFile(source, Path.Combine(_folder, "missing", "b.txt")));
             Assert.True(File.Exists(source));
+
+            // A source that cannot be opened leaves the destination that was there.
+            string destination = Path.Combine(_folder, "b.txt");
+            File.WriteAllText(destination, "kept");
+            await Assert.ThrowsAnyAsync<IOException>(() => FileUtils.MoveFile(Path.Combine(_folder, "none.txt"), destination));
+            Assert.Equal("kept", File.ReadAllText(destination));
         }
 
         [Fact]
@@ -113,6 +120,10 @@ namespace WebPhoneClient.Tests
             delete();
             Assert.False(File.Exists(path));
             Assert.False(ImageUtils.SaveImageDataToFile(png, Path.Combine(_folder, "missing", "x.png"), ImageFormat.Png));
+            // Data that is no image fails without leaving a file.
+            string notAnImage = Path.Combine(_folder, "text.png");
+            Assert.False(ImageUtils.SaveImageDataToFile(new byte[] { 1, 2, 3 }, notAnImage, ImageFormat.Png));
+            Assert.False(File.Exists(notAnImage));
 
             Assert.Equal("abcd", ImageUtils.FixBase64ForImage("ab\r\nc d"));
             Assert.Equal(96, ImageUtils.FindBestIconSize(100, 40));
@@ -130,9 +141,11 @@ namespace WebPhoneClient.Tests
             Logger.Enabled = true;
 
             Logger.Log("value=" + Logger.PII("secret"));
+            Logger.LoggerImpl.LogPrivate(level_enum.info, "tag", "private value=", "secret");
 
             string log = File.ReadAllText(Path.Combine(_folder, Common.log_name));
             Assert.Contains("LoggerWritesThroughSwigLoggerToTheLogFile: value=" + expected, log);
+            Assert.Contains("private value=" + expected, log);
         }
 
         [Fact]
