@@ -253,8 +253,9 @@ namespace Brimerix.WebPhoneClient
             catch (Exception e)
             {
                 // ShutdownApp is async void, so exceptions are logged here instead of reaching the
-                // dispatcher handler.
+                // dispatcher handler; the app still shuts down, since later quits are ignored.
                 Logger.Log(level_enum.error, $"got exception: {e}");
+                Shutdown();
             }
 
             Logger.Log("done");

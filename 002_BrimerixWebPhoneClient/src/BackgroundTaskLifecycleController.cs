@@ -168,9 +168,10 @@ namespace Brimerix.WebPhoneClient
                 if (_bgPid != null)
                 {
                     Logger.Log($"killing pid={_bgPid}");
-                    // _bgPid is never cleared, so a later Stop tries to kill the same pid again.
                     var processKilled = Singleton<ProcessUtils>.Instance.KillProcessInPackage(_bgPid.Value);
                     Logger.Log($"pid={_bgPid}, killed={processKilled}");
+                    // Cleared, so a later Stop does not kill the same pid again.
+                    _bgPid = null;
                 }
                 
                 Logger.Log("disposed service");

@@ -69,6 +69,12 @@ namespace Brimerix.WebPhoneClient
                             Logger.Log($"{Logger.PII(appAumid)} is allowed");
                         }
                     }
+                    // The array and each of its strings are the caller's to free.
+                    for (int i = 0; i < appsCount; i++)
+                    {
+                        System.Runtime.InteropServices.Marshal.FreeCoTaskMem(System.Runtime.InteropServices.Marshal.ReadIntPtr(appArrayPtr + IntPtr.Size * i));
+                    }
+                    System.Runtime.InteropServices.Marshal.FreeCoTaskMem(appArrayPtr);
 
                     // Determine if incoming calls are allowed
                     IntPtr allowIncomingCalls = qhProfile.GetSetting(QuietHoursSettingType.IncomingCalls);

@@ -45,9 +45,14 @@ namespace Brimerix.WebPhoneClient
 
                 // remove the restricted rights from the current user's access rule
                 var accessRules = security.GetAccessRules(true, true, typeof(SecurityIdentifier));
+                string currentUser;
+                using (var identity = WindowsIdentity.GetCurrent())
+                {
+                    currentUser = identity.User.Value;
+                }
                 foreach (ProcessAccessRule rule in accessRules)
                 {
-                    if (rule.IdentityReference.Value.Equals(WindowsIdentity.GetCurrent().User.Value))
+                    if (rule.IdentityReference.Value.Equals(currentUser))
                     {
                         var newRule = (ProcessAccessRule)security.AccessRuleFactory(rule.IdentityReference,
                                                                                      (int)rule.ProcessAccessRights & ~restrictedAccessMask,
@@ -249,7 +254,7 @@ namespace Brimerix.WebPhoneClient
 
                             // A verified plugin command is forwarded to the first instance as the
                             // raw string. If sending fails, the same exe is started again with it
-                            // after 2 s, on a background task that is not awaited.
+                            // after 2 s, on a background task that is awaited.
                             if (new MagicMoveCommandVerifier().Verify(pluginName, pluginValue))
                             {
                                 bool succeeded = SingleInstanceIpcWindow.SendStringMessageToFirstInstance(arg);
@@ -268,7 +273,7 @@ namespace Brimerix.WebPhoneClient
 
                                     Logger.Log($"Finished waiting");
 
-                                    Task.Run(() =>
+                                    await Task.Run(() =>
                                     {
                                         var proc = Process.Start(exe, arg);
                                         Logger.Log($"Launched. Proc={proc}");

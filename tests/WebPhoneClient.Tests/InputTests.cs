@@ -185,6 +185,12 @@ namespace WebPhoneClient.Tests
                 Assert.Equal(new Point(500, 300), CursorAt());
                 Assert.Equal(CursorUtils.CURSOR_SHOWING, Cursor().flags);
                 Assert.Equal(IntPtr.Zero, rig.Window.GetHandle());
+
+                // Started again, forwarding enters the phone where it did the first time.
+                await rig.Start(DeviceLayout.Edge.Right);
+                SystemInput.MoveMouse(0, 300);
+                rig.Window.Move(-4, 0);
+                Assert.Equal(rig.Reports()[0], rig.Reports()[sent]);
             }
         }
 

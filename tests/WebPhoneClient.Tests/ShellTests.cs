@@ -38,6 +38,11 @@ namespace WebPhoneClient.Tests
                     Assert.Equal("Success", reply["result"]);
                     Assert.Equal("Dark", Settings.Get("Theme", ""));
                     Assert.Equal(1, changes);
+                    Assert.True(ThemeChanger.IsDarkMode);
+
+                    // Any other theme follows the system's, which is light here.
+                    await frontEnd.Call("ThemeControl", "SetTheme", new ValueSet { { "param1", "System" } });
+                    Assert.False(ThemeChanger.IsDarkMode);
                 }
                 finally
                 {

@@ -180,6 +180,8 @@ namespace WebPhoneClient.Tests
                 key.SetValue("Name", "Phone");
                 key.SetValue("Count", 3);
                 sub.SetValue("Inner", "x");
+                sub.SetValue("Lines", new[] { "a", "b" });
+                sub.SetValue("Bytes", new byte[] { 1, 2 });
             }
             try
             {
@@ -192,7 +194,7 @@ namespace WebPhoneClient.Tests
 
                     var reply = await read(path);
                     Assert.Equal("Success", reply["result"]);
-                    Assert.True(JToken.DeepEquals(JObject.Parse("{ Name: 'Phone', Count: '3', sub: { Inner: 'x' } }"),
+                    Assert.True(JToken.DeepEquals(JObject.Parse("{ Name: 'Phone', Count: '3', sub: { Inner: 'x', Lines: ['a', 'b'], Bytes: 'AQI=' } }"),
                         JObject.Parse((string)reply["param1"])));
                     Assert.Equal("NotFound", (await read(path + @"\Missing"))["result"]);
                 }
@@ -337,8 +339,9 @@ namespace WebPhoneClient.Tests
 
                 var reply = await frontEnd.Call("HandsfreeUi", "NewCall", new ValueSet { { "args", args }, { "instanceId", instanceId.ToString() } });
 
-                // The call window is WPF's and is not made here; the call is kept before it.
-                Assert.Equal(true, reply["result"]);
+                // The call window is WPF's and is not made here; the call is kept before it, and the
+                // reply tells that the window failed.
+                Assert.Equal(false, reply["result"]);
                 var call = manager._calls[instanceId + "/c1"];
                 Assert.Equal(new object[] { PhoneCallDirection.Incoming, "Ann", true, "555 0100", PhoneCallStatus.Talking, PhoneCallAudioDevice.LocalDevice },
                     new object[] { call.Direction, call.DisplayName, call.IsHoldSupported, call.PhoneNumber, call.Status, call.AudioDevice });

@@ -49,7 +49,7 @@ namespace Brimerix.WebPhoneClient.Handsfree
 
         /// <summary>
         /// Every message with a function, args and instanceId gets a reply; "result" is true unless
-        /// the function name is unknown or a step throws before the switch finishes.
+        /// the function name is unknown or a step throws.
         /// </summary>
         protected override async Task HandleMessageImpl(
         ValueSet message,
@@ -84,9 +84,8 @@ namespace Brimerix.WebPhoneClient.Handsfree
                 // finally block, and the exception then reaches the caller.
                 var instanceId = Guid.Parse(instanceIdStr);
 
-                // Set before dispatch, so a handler that throws still leaves true in the reply;
-                // only the default branch resets it.
-                result["result"] = true;
+                // Set only after the dispatch finished, so a handler that throws leaves false in the
+                // reply.
                 switch (func)
                 {
                     case "NewCall":
@@ -115,9 +114,9 @@ namespace Brimerix.WebPhoneClient.Handsfree
 
                     default:
                         Logger.Log(level_enum.error, $"Unsupported function: {func}");
-                        result["result"] = false;
-                        break;
+                        return;
                 }
+                result["result"] = true;
             }
             finally
             {

@@ -159,8 +159,10 @@ namespace Brimerix.WebPhoneClient.Handsfree
 
                         // The held slot is cleared and the window shows whichever call the
                         // dictionary yields first, which is not necessarily the most recent one.
+                        // It is shown under its own instance id, taken from its key.
+                        var remainingCall = _calls.First();
                         await _window.SetHeldCall(null);
-                        await _window.UpdateWindow(instanceId, _calls.Values.First());
+                        await _window.UpdateWindow(Guid.Parse(remainingCall.Key.Split('/')[0]), remainingCall.Value);
                     }
                     break;
 

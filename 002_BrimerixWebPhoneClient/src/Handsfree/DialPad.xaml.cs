@@ -12,7 +12,10 @@ namespace Brimerix.WebPhoneClient.Handsfree
         public DialPad()
         {
             InitializeComponent();
-            ThemeChanger.ThemeChanged += UpdateTheme;
+            // Theme changes are followed only while the pad is in a window, so a pad taken out
+            // of it is not kept alive by the static event; one made meanwhile is applied on load.
+            Loaded += (sender, e) => { ThemeChanger.ThemeChanged += UpdateTheme; UpdateTheme(); };
+            Unloaded += (sender, e) => ThemeChanger.ThemeChanged -= UpdateTheme;
             // Apply the current theme now; the event covers only later changes.
             UpdateTheme();
         }

@@ -64,7 +64,8 @@ namespace Brimerix.WebPhoneClient.Handsfree
         public DialPadButton()
         {
             InitializeComponent();
-            UI.ThemeChanger.ThemeChanged += UpdateTheme;
+            Loaded += (sender, e) => { UI.ThemeChanger.ThemeChanged += UpdateTheme; UpdateTheme(); };
+            Unloaded += (sender, e) => UI.ThemeChanger.ThemeChanged -= UpdateTheme;
             UpdateTheme();
         }
 

@@ -106,17 +106,26 @@ namespace Brimerix.WebPhoneClient.Input
                 String.Empty,
                 isIos);
 
+            // Without a provider the start failed, so the keep-alive timer is not left running.
+            if (this._reportProvider == null)
+            {
+                _wakeupTimer?.Dispose();
+                _wakeupTimer = null;
+            }
+
             return this._reportProvider != null;
         }
 
         /// <summary>
         /// Keyboard and mouse forwarding are stopped before the provider is removed.
-        /// StopSendingMouse uses int.MinValue as the coordinate for placing the PC cursor.
+        /// StopSendingMouse uses int.MinValue as the coordinate for placing the PC cursor; the
+        /// coordinate kept for the next forwarding goes back to its starting 0.
         /// </summary>
         public void Stop()
         {
             this.StopSendingKeyboard();
             this.StopSendingMouse(int.MinValue);
+            this._lastMouseFromDeviceCoordinate = 0;
 
             this._deviceEntities.RemoveHIDReportProvider(String.Empty);
             this._reportProvider = null;

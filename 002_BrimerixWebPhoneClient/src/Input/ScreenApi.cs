@@ -21,7 +21,8 @@ namespace Brimerix.WebPhoneClient.Input
         public bool IsRectInSingleScreen(Rectangle rc)
         {
             Screen screen1 = Screen.FromPoint(new Point(rc.Left, rc.Top));
-            Screen screen2 = Screen.FromPoint(new Point(rc.Right, rc.Bottom));
+            // Right and Bottom lie just outside the rect, so its last pixel is one less.
+            Screen screen2 = Screen.FromPoint(new Point(rc.Right - 1, rc.Bottom - 1));
             return screen1.DeviceName.Equals(screen2.DeviceName);
         }
 

@@ -44,19 +44,17 @@ namespace Brimerix.WebPhoneClient.Log
 
         static void GetPersistentLogSettings(out level_enum_spdlog valueDebugLevel, out bool valuePrivate)
         {
-            // A missing setting reads as -1, which selects the defaults: info level with private
-            // logging off.
+            // A missing level reads as -1, which selects the info level; the private flag is read
+            // either way, off when it was never stored.
             var valueFromRegistry = (level_enum_spdlog)Settings.Get(LOG_LEVEL, -1);
             if ((int)valueFromRegistry >= 0)
             {
-                // The private flag is only read when a log level was stored; otherwise it is
-                // forced off even if a private value exists.
                 valuePrivate = Settings.Get(PRIVATE_LOGS, false);
                 valueDebugLevel = valueFromRegistry;
             }
             else
             {
-                valuePrivate = false;
+                valuePrivate = Settings.Get(PRIVATE_LOGS, false);
                 valueDebugLevel = level_enum_spdlog.info;
             }
         }

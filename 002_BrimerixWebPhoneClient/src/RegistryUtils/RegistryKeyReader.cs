@@ -12,11 +12,10 @@ namespace Brimerix.WebPhoneClient.RegistryUtils
         {
             Logger.Log("keyPath=" + Logger.PII(keyPath));
 
-            var registrykey = parent.OpenSubKey(keyPath);
-            var subKeyData = ExtractKeyData(registrykey);
-            registrykey?.Close();
-
-            return subKeyData;
+            using (var registrykey = parent.OpenSubKey(keyPath))
+            {
+                return ExtractKeyData(registrykey);
+            }
         }
 
         static ValueSet ExtractKeyData(RegistryKey key)
@@ -30,7 +29,9 @@ namespace Brimerix.WebPhoneClient.RegistryUtils
             ValueSet registryData = new ValueSet();
             foreach (var valueName in key.GetValueNames())
             {
-                string value = key.GetValue(valueName).ToString();
+                // Binary and multi-string data are kept as their arrays; any other value as its text.
+                object data = key.GetValue(valueName);
+                object value = data is byte[] || data is string[] ? data : data.ToString();
                 Logger.Log("Adding pair (" + Logger.PII(valueName) + ", "  + Logger.PII(value) + ")");
                 registryData.Add(valueName, value);
             }

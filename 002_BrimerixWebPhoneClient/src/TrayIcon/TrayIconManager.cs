@@ -27,9 +27,10 @@ namespace Brimerix.WebPhoneClient.TrayIcon
         private NotifyIcon _notifyIcon;
         /// <summary>
         /// Created eagerly so EnableSettingsMenuItems and SetDoNotDisturb can run before Start
-        /// without a null check.
+        /// without a null check. Do Not Disturb stays unchecked and disabled until the UI process
+        /// reports its state over the pipe, so a click cannot send a toggle from an unknown state.
         /// </summary>
-        private MenuItem _menuItemDoNotDisturb = new MenuItem();
+        private MenuItem _menuItemDoNotDisturb = new MenuItem() { Checked = false, Enabled = false };
         private TrayIconDebugMenu _debugMenu;
         private Icon _notifyIconNoNotifications;
         private Icon _notifyIconNotifications;
@@ -65,8 +66,7 @@ namespace Brimerix.WebPhoneClient.TrayIcon
                 return;
             }
 
-            // Subscribed once, guarded by _started. It is never removed in Stop, so a Start after
-            // Stop adds a second handler.
+            // Subscribed once, guarded by _started, and removed in Stop.
             SystemEvents.UserPreferenceChanged += SystemEvents_UserPreferenceChanged;
 
             InitSystemTrayIcon();
@@ -84,6 +84,7 @@ namespace Brimerix.WebPhoneClient.TrayIcon
                 // leaving it until the mouse passes over it.
                 _notifyIcon.Visible = false;
                 _notifyIcon.Dispose();
+                SystemEvents.UserPreferenceChanged -= SystemEvents_UserPreferenceChanged;
             }
 
             _started = false;
@@ -133,11 +134,6 @@ namespace Brimerix.WebPhoneClient.TrayIcon
             _notifyIcon.Visible = true;
             _notifyIcon.ContextMenu = contextMenu;
             _notifyIcon.Click += IconClick;
-
-            _menuItemDoNotDisturb.Checked = false;
-            // Do Not Disturb stays disabled until the UI process reports its state over the pipe,
-            // so a click cannot send a toggle from an unknown state.
-            EnableSettingsMenuItems(false);
         }
 
         private void UpdateTrayIconAndTooltip()

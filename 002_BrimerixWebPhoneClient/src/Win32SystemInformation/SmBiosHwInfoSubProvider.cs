@@ -1522,9 +1522,9 @@ namespace Brimerix.WebPhoneClient.Win32SystemInformation
             var tableBuffer = new byte[bufferSize];
 
             var retBufferSize = GetSystemFirmwareTable(RSMB, 0, tableBuffer, bufferSize);
-            // A size mismatch, including 0 from a failed first call, clears the cached raw data
-            // and reports failure.
-            if (retBufferSize != bufferSize)
+            // A failed first call (size 0) or a size mismatch clears the cached raw data and
+            // reports failure.
+            if (bufferSize == 0 || retBufferSize != bufferSize)
             {
                 Logger.Log(level_enum.Error,
                     $"ERROR: GetSystemFirmwareTable() returned unexpected size {retBufferSize}, expected size {bufferSize}");

@@ -49,7 +49,7 @@ namespace Brimerix.WebPhoneClient.WindowToForeground
             ValueSetUtilities.TryGetValueTyped(message, "TimeoutSeconds", out timeoutSeconds);
             ValueSetUtilities.TryGetValueTyped(message, "ChangeOwner", out changeOwner);
 
-            if (navigationTitle == "" || timeoutSeconds == 0) {
+            if (string.IsNullOrEmpty(navigationTitle) || timeoutSeconds == 0) {
                 Logger.Log($"Missing parameters, resourceKey='{navigationTitle}', timeoutSeconds={timeoutSeconds}");
                 return;
             }
