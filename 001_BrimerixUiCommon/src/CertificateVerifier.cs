@@ -35,7 +35,6 @@ namespace Brimerix.UiCommon
                 X509Certificate2 x509 = enumerator.Current;
                 try
                 {
-                    byte[] rawData = x509.RawData;
                     Logger.Log(string.Format("Subject: {0}", x509.Subject));
                     var result = (x509.Verify() && x509.Subject.Contains("CN=BRIMERIX TECHNOLOGIES LTD"));
                     x509.Reset();

@@ -22,17 +22,17 @@ namespace Brimerix.UiCommon
             {
                 if (((FileSystemRights.Write | FileSystemRights.AppendData) & rule.FileSystemRights) != 0)
                 {
-                    bool isRule = false;
+                    bool appliesToUser = false;
                     if (rule.IdentityReference.Value.StartsWith("S-1-"))
                     {
-                        var sidRul = new SecurityIdentifier(rule.IdentityReference.Value);
-                        isRule = user.IsInRole(sidRul);
+                        var sid = new SecurityIdentifier(rule.IdentityReference.Value);
+                        appliesToUser = user.IsInRole(sid);
                     }
                     else
                     {
-                        isRule = user.IsInRole(rule.IdentityReference.Value);
+                        appliesToUser = user.IsInRole(rule.IdentityReference.Value);
                     }
-                    if (isRule)
+                    if (appliesToUser)
                     {
                         if (rule.AccessControlType == AccessControlType.Allow)
                             isAllow = true;

@@ -82,7 +82,7 @@ namespace Brimerix.UiCommon
                 biImg.EndInit();
             }
 
-            return biImg as ImageSource;
+            return biImg;
         }
 
         public static System.Drawing.Image ImageFromData(byte[] data)
@@ -177,14 +177,14 @@ namespace Brimerix.UiCommon
                     bitmap.MakeTransparent();
                 }
 
-                var bitmapData_ = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height),
+                var lockedBits = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height),
                         System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
 
                 // Width*Height*4 equals the locked stride only because the 32bpp format has no
                 // padding, e.g. 10x2 gives 80 bytes.
-                bitmapData = new byte[bitmapData_.Width * bitmapData_.Height * 4];
-                System.Runtime.InteropServices.Marshal.Copy(bitmapData_.Scan0, bitmapData, 0, bitmapData.Length);
-                bitmap.UnlockBits(bitmapData_);
+                bitmapData = new byte[lockedBits.Width * lockedBits.Height * 4];
+                System.Runtime.InteropServices.Marshal.Copy(lockedBits.Scan0, bitmapData, 0, bitmapData.Length);
+                bitmap.UnlockBits(lockedBits);
                 bitmap.Dispose();
             }
 
@@ -203,13 +203,13 @@ namespace Brimerix.UiCommon
             using (Bitmap bitmap = new Bitmap(image))
             {
                 bitmap.MakeTransparent();
-                var bitmapData_ = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height),
+                var lockedBits = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height),
                         System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-                width = bitmapData_.Width;
-                height = bitmapData_.Height;
-                byte[] bitmapData = new byte[bitmapData_.Width * bitmapData_.Height * 4];
-                System.Runtime.InteropServices.Marshal.Copy(bitmapData_.Scan0, bitmapData, 0, bitmapData.Length);
-                bitmap.UnlockBits(bitmapData_);
+                width = lockedBits.Width;
+                height = lockedBits.Height;
+                byte[] bitmapData = new byte[lockedBits.Width * lockedBits.Height * 4];
+                System.Runtime.InteropServices.Marshal.Copy(lockedBits.Scan0, bitmapData, 0, bitmapData.Length);
+                bitmap.UnlockBits(lockedBits);
                 return bitmapData;
             }
         }
@@ -315,7 +315,7 @@ namespace Brimerix.UiCommon
             // them.
             return new TransformGroup()
             {
-                Children = new System.Windows.Media.TransformCollection()
+                Children = new TransformCollection()
                 {
                     rotateTransform,
                     scaleTransform

@@ -71,10 +71,10 @@ namespace Brimerix.UiCommon
 
             Process current = Process.GetCurrentProcess();
 
-            string trimmedProcessName = processName == null ? current.ProcessName : processName;
-            Logger.Log("Looking for " + trimmedProcessName + " windows");
-            Process[] processes = Process.GetProcessesByName(trimmedProcessName);
-            Logger.Log(string.Format("Found {0} processes by the name {1}", processes.Length, trimmedProcessName));
+            string targetProcessName = processName == null ? current.ProcessName : processName;
+            Logger.Log("Looking for " + targetProcessName + " windows");
+            Process[] processes = Process.GetProcessesByName(targetProcessName);
+            Logger.Log(string.Format("Found {0} processes by the name {1}", processes.Length, targetProcessName));
             foreach (Process p in processes)
             {
                 // avoid activating process of different session id (e.g. two users of WTS. Or the service running on WinLogon session should only activate the interactive UI, not its own).
@@ -189,7 +189,7 @@ namespace Brimerix.UiCommon
 				default:
 					break;
 			}
-			return System.IntPtr.Zero;
+			return IntPtr.Zero;
 		}
 
         internal struct COPYDATASTRUCT
@@ -232,9 +232,7 @@ namespace Brimerix.UiCommon
         {
             String str = String.Empty;
 
-            COPYDATASTRUCT arg;
-            arg = new COPYDATASTRUCT();
-            arg = (COPYDATASTRUCT)Marshal.PtrToStructure(lparam, typeof(COPYDATASTRUCT));
+            COPYDATASTRUCT arg = (COPYDATASTRUCT)Marshal.PtrToStructure(lparam, typeof(COPYDATASTRUCT));
             // If the size o the data is at least 1 then
             // get it.
             if (arg.cbData > 0)
@@ -298,8 +296,7 @@ namespace Brimerix.UiCommon
                 Marshal.Copy(arrBytes, 0, pointer, arrBytes.Length);
 
                 // Create the struct.
-                COPYDATASTRUCT cds;
-                cds = new COPYDATASTRUCT();
+                COPYDATASTRUCT cds = new COPYDATASTRUCT();
                 cds.cbData = arrBytes.Length;
 
                 cds.dwData = IntPtr.Zero;

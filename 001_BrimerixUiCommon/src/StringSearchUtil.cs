@@ -15,8 +15,8 @@ namespace Brimerix.UiCommon
         public static string[] SplitToSeperatedWords(string input)
         {
             // Prepare the software for international users https://msdn.microsoft.com/en-us/library/xstyd8xf(v=vs.110).aspx
-            string[] splitedString = System.Text.RegularExpressions.Regex.Split(input, @"[^\p{L}\p{N}]", RegexOptions.CultureInvariant)
-                                                                         .Where(s => s != string.Empty).ToArray();
+            string[] splitedString = Regex.Split(input, @"[^\p{L}\p{N}]", RegexOptions.CultureInvariant)
+                                                  .Where(s => s != string.Empty).ToArray();
 
             if(splitedString.Length == 0)
             {
@@ -125,11 +125,10 @@ namespace Brimerix.UiCommon
                 int numOfMiddField = 588;
 
                 var decomposed = string.Empty;
-                var hanbled = unicodeString;
-                for (int i = 0; i < hanbled.Length; i++)
+                for (int i = 0; i < unicodeString.Length; i++)
                 {
-                    var currentUniChar = hanbled[i];
-                    double sindex = (double)currentUniChar - hanglaUnicode;
+                    var currentUniChar = unicodeString[i];
+                    double sindex = currentUniChar - hanglaUnicode;
                     if (0 > sindex || sindex >= numberOfHangls)
                     {
                         decomposed += currentUniChar.ToString();

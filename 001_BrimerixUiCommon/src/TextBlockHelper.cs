@@ -8,7 +8,7 @@ namespace Brimerix.UiCommon
     public static class TextBlockHelper
     {
         public static readonly DependencyProperty FormattedTextProperty =
-            DependencyProperty.RegisterAttached("FormattedText", typeof(string), typeof(TextBlock), new PropertyMetadata((string)string.Empty,
+            DependencyProperty.RegisterAttached("FormattedText", typeof(string), typeof(TextBlock), new PropertyMetadata(string.Empty,
                 new PropertyChangedCallback((sender, e) =>
                 {
                     var newTextValue = e.NewValue as string ?? string.Empty;
