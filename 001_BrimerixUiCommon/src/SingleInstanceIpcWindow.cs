@@ -35,13 +35,7 @@ namespace Brimerix.UiCommon
 			ACTIVATION_QUIT,
 			ACTIVATION_NO_UI,
 			ACTIVATION_UI_CRASHED,
-			ACTIVATION_COMMUNICATION_ERROR,
-			Normal = ACTIVATION_NORMAL,
-			ActivationRequestedForeground = ACTIVATION_NORMAL,
-			Quit = ACTIVATION_QUIT,
-			ForceShutdownApplication = ACTIVATION_QUIT,
-			WindowsStartup = ACTIVATION_NO_UI,
-			ActivationRequestedBackground = ACTIVATION_NO_UI
+			ACTIVATION_COMMUNICATION_ERROR
 		}
 
         public const int WM_SCR_ACTIVATE = 0x0400 + 0x0091;

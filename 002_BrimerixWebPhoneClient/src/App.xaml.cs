@@ -109,7 +109,7 @@ namespace Brimerix.WebPhoneClient
             bool shouldChangeMode = false;
             switch (activationType)
             {
-                case SingleInstanceIpcWindow.ActivationType.ForceShutdownApplication:
+                case SingleInstanceIpcWindow.ActivationType.ACTIVATION_QUIT:
                     {
                         if (_closingUwp)
                         {
@@ -124,11 +124,11 @@ namespace Brimerix.WebPhoneClient
 
                         return;
                     }
-                case SingleInstanceIpcWindow.ActivationType.ActivationRequestedBackground:
+                case SingleInstanceIpcWindow.ActivationType.ACTIVATION_NO_UI:
                     _modeProvider.Mode = FgBgModeProvider.UiMode.Background;
                     shouldChangeMode = true;
                     break;
-                case SingleInstanceIpcWindow.ActivationType.ActivationRequestedForeground:
+                case SingleInstanceIpcWindow.ActivationType.ACTIVATION_NORMAL:
                     _modeProvider.Mode = FgBgModeProvider.UiMode.Foreground;
                     shouldChangeMode = true;
                     break;

@@ -239,13 +239,13 @@ namespace Brimerix.WebPhoneClient
                     switch (arg)
                     {
                         case ARGUMENT_NORMAL:
-                            secondInstanceActivationType = SingleInstanceIpcWindow.ActivationType.Normal;
+                            secondInstanceActivationType = SingleInstanceIpcWindow.ActivationType.ACTIVATION_NORMAL;
                             break;
                         case ARGUMENT_QUIT:
-                            secondInstanceActivationType = SingleInstanceIpcWindow.ActivationType.Quit;
+                            secondInstanceActivationType = SingleInstanceIpcWindow.ActivationType.ACTIVATION_QUIT;
                             break;
                         case ARGUMENT_STARTUP:
-                            secondInstanceActivationType = SingleInstanceIpcWindow.ActivationType.WindowsStartup;
+                            secondInstanceActivationType = SingleInstanceIpcWindow.ActivationType.ACTIVATION_NO_UI;
                             break;
                         default:
                             var pluginParser = new PluginCommandParser(arg);
