@@ -68,11 +68,6 @@ namespace Brimerix.UiCommon
             Log(level_enum.Error, message, mtd, file);
         }
 
-        public static void LogErr(string message, [CallerMemberName] string mtd = "", [CallerFilePath] string file = "")
-        {
-            Log(level_enum.Error, message, mtd, file);
-        }
-
         public static void LogWarning(string message, [CallerMemberName] string mtd = "", [CallerFilePath] string file = "")
         {
             Log(level_enum.Warn, message, mtd, file);

@@ -38,7 +38,7 @@ namespace Brimerix.WebPhoneClient.Plugins
             string function;
             if (!ValueSetUtilities.TryGetValueTyped(message, "function", out function))
             {
-                Logger.LogErr("Error: missing function definition");
+                Logger.Error("Error: missing function definition");
                 return;
             }
 
@@ -65,7 +65,7 @@ namespace Brimerix.WebPhoneClient.Plugins
                     _hotspotMgr.NotifyManualConnect();
                     break;
                 default:
-                    Logger.LogErr($"Error: Unknown function: {function}");
+                    Logger.Error($"Error: Unknown function: {function}");
                     break;
             }
         }

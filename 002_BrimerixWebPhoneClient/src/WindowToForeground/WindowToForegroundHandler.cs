@@ -23,7 +23,7 @@ namespace Brimerix.WebPhoneClient.WindowToForeground
             Logger.LogFunction();
             string function;
             if (!ValueSetUtilities.TryGetValueTyped(message, "function", out function)) {
-                Logger.LogErr("Error: missing function definition");
+                Logger.Error("Error: missing function definition");
                 return;
             }
 
@@ -32,7 +32,7 @@ namespace Brimerix.WebPhoneClient.WindowToForeground
                 HandleBringWindowToForeground(message);
             }
             else {
-                Logger.LogErr($"Error: Unknown function: {function}");
+                Logger.Error($"Error: Unknown function: {function}");
             }
         }
         private void HandleBringWindowToForeground(ValueSet message) {
