@@ -22,13 +22,13 @@ namespace Brimerix.UiCommon
             X509Certificate2Collection certsCollection = GetAppCertificates(fileName);
             if (certsCollection == null)
             {
-                Logger.Log(level_enum.LL_ERROR, "No approved certificates were found in " + fileName);
+                Logger.Log(level_enum.Error, "No approved certificates were found in " + fileName);
                 return false;
             }
 
             // Iterate through each certificate using an IEnumerator, and
             // display information.
-            Logger.Log(level_enum.LL_INFO, string.Format("WinVerifyTrust for {0} returned {1}", fileName, certsCollection.Count));
+            Logger.Log(level_enum.Info, string.Format("WinVerifyTrust for {0} returned {1}", fileName, certsCollection.Count));
             X509Certificate2Enumerator enumerator = certsCollection.GetEnumerator();
             while (enumerator.MoveNext())
             {
@@ -51,11 +51,11 @@ namespace Brimerix.UiCommon
                 }
                 catch (CryptographicException)
                 {
-                    Logger.Log(level_enum.LL_WARNING, "Information could not be written out for this certificate.");
+                    Logger.Log(level_enum.Warning, "Information could not be written out for this certificate.");
                     return false;
                 }
             }
-            Logger.Log(level_enum.LL_ERROR, "No approved certificates were found in " + fileName);
+            Logger.Log(level_enum.Error, "No approved certificates were found in " + fileName);
 
             return false;
         }
@@ -70,7 +70,7 @@ namespace Brimerix.UiCommon
                 int trustResult = VerifyFileSignature(fileName);
                 if (trustResult != 0)
                 {
-                    Logger.Log(level_enum.LL_ERROR, string.Format("WinVerifyTrust for {0} failed with 0x{1:X8}", fileName, trustResult));
+                    Logger.Log(level_enum.Error, string.Format("WinVerifyTrust for {0} failed with 0x{1:X8}", fileName, trustResult));
                     return null;
                 }
 
@@ -101,8 +101,8 @@ namespace Brimerix.UiCommon
             }
             catch (CryptographicException ex)
             {
-                Logger.Log(level_enum.LL_ERROR, string.Format("Error {0} : {1}", ex.GetType(), ex.Message));
-                Logger.Log(level_enum.LL_ERROR, string.Format("Couldn’t parse the certificate.Be sure it is a X.509 certificate"));
+                Logger.Log(level_enum.Error, string.Format("Error {0} : {1}", ex.GetType(), ex.Message));
+                Logger.Log(level_enum.Error, string.Format("Couldn’t parse the certificate.Be sure it is a X.509 certificate"));
             }
             return null;
         }

@@ -66,7 +66,7 @@ namespace Brimerix.UiCommon
         {
             // The null-conditional keeps logging going when the exception object is null or not an
             // Exception after the cast.
-            Logger.Log(level_enum.L_ERROR, $"Capturing method: {method}, message: {e?.Message}\r\nException: {e}");
+            Logger.Log(level_enum.Error, $"Capturing method: {method}, message: {e?.Message}\r\nException: {e}");
         }
     }
 }

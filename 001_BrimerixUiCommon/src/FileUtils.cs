@@ -22,7 +22,7 @@ namespace Brimerix.UiCommon
             }
             catch (IOException ex)
             {
-                Logger.Log(level_enum.L_WARNING, $"Failed to delete file: ex={ex}");
+                Logger.Log(level_enum.Warning, $"Failed to delete file: ex={ex}");
             }
         }
 
@@ -66,7 +66,7 @@ namespace Brimerix.UiCommon
         {
             if (String.IsNullOrEmpty(fullPath))
             {
-                Logger.Log(level_enum.L_WARNING, "got an empty or null path");
+                Logger.Log(level_enum.Warning, "got an empty or null path");
                 return "";
             }
 
@@ -88,7 +88,7 @@ namespace Brimerix.UiCommon
             // returning null, so this branch covers only a null result.
             if (file == null)
             {
-                Logger.Log(level_enum.L_WARNING, "can't open file at path: " + path);
+                Logger.Log(level_enum.Warning, "can't open file at path: " + path);
                 return false;
             }
             // The launch is not awaited, so true means only that the file was found, not that it
@@ -118,7 +118,7 @@ namespace Brimerix.UiCommon
         {
             if (uri == null)
             {
-                Logger.Log(level_enum.L_INFO, "got null uri");
+                Logger.Log(level_enum.Info, "got null uri");
                 return "";
             }
 
@@ -141,7 +141,7 @@ namespace Brimerix.UiCommon
 
             if (string.IsNullOrEmpty(downloadsFolderPath) || !Directory.Exists(downloadsFolderPath))
             {
-                Logger.Log(level_enum.L_WARNING, "path is either empty, null or doesn't exist: " + downloadsFolderPath);
+                Logger.Log(level_enum.Warning, "path is either empty, null or doesn't exist: " + downloadsFolderPath);
                 return null;
             }
 
@@ -156,7 +156,7 @@ namespace Brimerix.UiCommon
         {
             if (string.IsNullOrEmpty(path) || !Directory.Exists(path))
             {
-                Logger.Log(level_enum.L_WARNING, "path is either empty, null or doesn't exist: " + path);
+                Logger.Log(level_enum.Warning, "path is either empty, null or doesn't exist: " + path);
                 return;
             }
 

@@ -114,17 +114,17 @@ namespace Brimerix.UiCommon
             }
             catch (ArgumentException ex)
             {
-                Logger.Log(level_enum.L_WARNING, $"can't save image data to file: {ex}");
+                Logger.Log(level_enum.Warning, $"can't save image data to file: {ex}");
                 return false;
             }
             catch (System.Runtime.InteropServices.ExternalException ex)
             {
-                Logger.Log(level_enum.L_WARNING, $"can't save image data to file: {ex}");
+                Logger.Log(level_enum.Warning, $"can't save image data to file: {ex}");
                 return false;
             }
             catch (IOException ex)
             {
-                Logger.Log(level_enum.L_WARNING, $"can't save image data to file: {ex}");
+                Logger.Log(level_enum.Warning, $"can't save image data to file: {ex}");
                 return false;
             }
 
@@ -242,7 +242,7 @@ namespace Brimerix.UiCommon
                 }
                 catch (IOException ex)
                 {
-                    Logger.Log(level_enum.L_WARNING, "Failed deleting temp file: " + ex.Message);
+                    Logger.Log(level_enum.Warning, "Failed deleting temp file: " + ex.Message);
                 }
             };
 

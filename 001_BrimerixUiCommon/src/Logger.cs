@@ -24,7 +24,7 @@ namespace Brimerix.UiCommon
 
         public static void Log(string message, [CallerMemberName] string mtd = "", [CallerFilePath] string file = "")
         {
-            Log(level_enum.info, message, mtd, file);
+            Log(level_enum.Info, message, mtd, file);
         }
 
         public static void Log(level_enum level, string message, [CallerMemberName] string mtd = "", [CallerFilePath] string file = "")
@@ -49,18 +49,18 @@ namespace Brimerix.UiCommon
         {
             switch (level)
             {
-                case MagicMove.LogLevel.Trace: return level_enum.trace;
-                case MagicMove.LogLevel.Debug: return level_enum.debug;
-                case MagicMove.LogLevel.Info: return level_enum.info;
-                case MagicMove.LogLevel.Warning: return level_enum.warn;
-                case MagicMove.LogLevel.Error: return level_enum.error;
-                default: return level_enum.critical;
+                case MagicMove.LogLevel.Trace: return level_enum.Trace;
+                case MagicMove.LogLevel.Debug: return level_enum.Debug;
+                case MagicMove.LogLevel.Info: return level_enum.Info;
+                case MagicMove.LogLevel.Warning: return level_enum.Warning;
+                case MagicMove.LogLevel.Error: return level_enum.Error;
+                default: return level_enum.Critical;
             }
         }
 
         public static void LogFunction([CallerMemberName] string mtd = "", [CallerFilePath] string file = "")
         {
-            Log(level_enum.debug, "called", mtd, file);
+            Log(level_enum.Debug, "called", mtd, file);
         }
 
         public static void Error(string message, [CallerMemberName] string mtd = "", [CallerFilePath] string file = "")
@@ -70,12 +70,12 @@ namespace Brimerix.UiCommon
 
         public static void LogWarning(string message, [CallerMemberName] string mtd = "", [CallerFilePath] string file = "")
         {
-            Log(level_enum.Warn, message, mtd, file);
+            Log(level_enum.Warning, message, mtd, file);
         }
 
         public static void LogKpi(string message, [CallerMemberName] string mtd = "", [CallerFilePath] string file = "")
         {
-            Log(level_enum.info, "KPI: " + message, mtd, file);
+            Log(level_enum.Info, "KPI: " + message, mtd, file);
         }
 
         /// <summary>

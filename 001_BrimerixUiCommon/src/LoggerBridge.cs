@@ -31,12 +31,12 @@ namespace Brimerix.UiCommon
         {
             switch (logLevel)
             {
-                case LogLevel.Trace: return level_enum.trace;
-                case LogLevel.Debug: return level_enum.debug;
-                case LogLevel.Information: return level_enum.info;
-                case LogLevel.Warning: return level_enum.warn;
-                case LogLevel.Error: return level_enum.error;
-                default: return level_enum.critical;
+                case LogLevel.Trace: return level_enum.Trace;
+                case LogLevel.Debug: return level_enum.Debug;
+                case LogLevel.Information: return level_enum.Info;
+                case LogLevel.Warning: return level_enum.Warning;
+                case LogLevel.Error: return level_enum.Error;
+                default: return level_enum.Critical;
             }
         }
     }

@@ -25,7 +25,7 @@ namespace Brimerix.UiCommon
             {
                 return false;
             }
-            Logger.Log(level_enum.warn, "skipping " + what);
+            Logger.Log(level_enum.Warning, "skipping " + what);
             return true;
         }
 

@@ -176,7 +176,7 @@ namespace Brimerix.UiCommon
                     }
 					break;
 				case WM_SCR_ACTIVATE:
-					Logger.Log(level_enum.LL_INFO, string.Format("Message WM_SCR_ACTIVATE ({0}) received from another instance", (ActivationType)(int)wparam));
+					Logger.Log(level_enum.Info, string.Format("Message WM_SCR_ACTIVATE ({0}) received from another instance", (ActivationType)(int)wparam));
 					_onActivate((ActivationType)(int)wparam);
 					handled = true;
 					break;

@@ -102,7 +102,7 @@ namespace Brimerix.WebPhoneClient
             Logger.Log($"activation={activationType}");
             if (_quitting)
             {
-                Logger.Log(level_enum.warn, "Already quitting");
+                Logger.Log(level_enum.Warning, "Already quitting");
                 return;
             }
 
@@ -113,7 +113,7 @@ namespace Brimerix.WebPhoneClient
                     {
                         if (_closingUwp)
                         {
-                            Logger.Log(level_enum.warn, "Already preparing to quit");
+                            Logger.Log(level_enum.Warning, "Already preparing to quit");
                             return;
                         }
 
@@ -239,7 +239,7 @@ namespace Brimerix.WebPhoneClient
                     await ClassContainer.Instance().Resolve<UwpAppServiceController>().WaitForClose(AppServiceTeardownTimeout);
                 }
 
-                Logger.Log(level_enum.info, "starting shutdown sequence");
+                Logger.Log(level_enum.Info, "starting shutdown sequence");
                 // when the ServiceController quits it kills the UWP and FeatureMonitor processes
                 await ClassContainer.Instance().Resolve<ServiceController>().Stop();
 
@@ -248,13 +248,13 @@ namespace Brimerix.WebPhoneClient
                 ClassContainer.Unregister();
 
                 Shutdown();
-                Logger.Log(level_enum.info, "finished shutdown sequence");
+                Logger.Log(level_enum.Info, "finished shutdown sequence");
             }
             catch (Exception e)
             {
                 // ShutdownApp is async void, so exceptions are logged here instead of reaching the
                 // dispatcher handler; the app still shuts down, since later quits are ignored.
-                Logger.Log(level_enum.error, $"got exception: {e}");
+                Logger.Log(level_enum.Error, $"got exception: {e}");
                 Shutdown();
             }
 

@@ -90,7 +90,7 @@ namespace Brimerix.WebPhoneClient
             {
                 // Failures are logged and whatever was already added to valueSet is still sent
                 // back.
-                Logger.Log(level_enum.LEVEL_ERROR, $"Failed to get focus assist state. Exception: {e}");
+                Logger.Log(level_enum.Error, $"Failed to get focus assist state. Exception: {e}");
             }
 
             await response(valueSet);

@@ -52,7 +52,7 @@ namespace Brimerix.WebPhoneClient
                         // connect to services manager and query the driver
                         if (getServiceState(out bool installed, out uint currentState, out uint startType))
                         {
-                            Logger.Log(level_enum.LEVEL_INFO, $"getServiceState installed={installed} currentState={currentState} startType={startType}");
+                            Logger.Log(level_enum.Info, $"getServiceState installed={installed} currentState={currentState} startType={startType}");
                             res.Add("Installed", installed);
                             res.Add("CurrentState", currentState);
                             res.Add("StartType", startType);
@@ -60,7 +60,7 @@ namespace Brimerix.WebPhoneClient
                         }
                         else 
                         {
-                            Logger.Log(level_enum.LEVEL_INFO, "getServiceState failed");
+                            Logger.Log(level_enum.Info, "getServiceState failed");
                             res.Add("result", "Failed");
                         }
 
@@ -167,7 +167,7 @@ namespace Brimerix.WebPhoneClient
             // Check if success
             if (servicesManager == IntPtr.Zero)
             {
-                Logger.Log(level_enum.LEVEL_INFO, $"getServiceState OpenSCManager failed {Marshal.GetLastWin32Error()}");
+                Logger.Log(level_enum.Info, $"getServiceState OpenSCManager failed {Marshal.GetLastWin32Error()}");
             }
 
             return servicesManager != IntPtr.Zero;
@@ -193,11 +193,11 @@ namespace Brimerix.WebPhoneClient
             int err = Marshal.GetLastWin32Error();
             if (err == ERROR_SERVICE_DOES_NOT_EXIST)
             {
-                Logger.Log(level_enum.LEVEL_INFO, "getServiceState OpenService failed because service does not exist");
+                Logger.Log(level_enum.Info, "getServiceState OpenService failed because service does not exist");
             }
             else
             {
-                Logger.Log(level_enum.LEVEL_INFO, $"getServiceState OpenService failed {err}");
+                Logger.Log(level_enum.Info, $"getServiceState OpenService failed {err}");
             }
             return false;
         }
@@ -226,7 +226,7 @@ namespace Brimerix.WebPhoneClient
                 buffer = Marshal.AllocHGlobal(bytesNeeded);
                 if (buffer == IntPtr.Zero)
                 {
-                    Logger.Log(level_enum.LEVEL_INFO, $"getServiceState could not allocate buffer for QueryServiceStatusEx {Marshal.GetLastWin32Error()}");
+                    Logger.Log(level_enum.Info, $"getServiceState could not allocate buffer for QueryServiceStatusEx {Marshal.GetLastWin32Error()}");
                     return false;
                 }
 
@@ -235,7 +235,7 @@ namespace Brimerix.WebPhoneClient
                 if (!ServiceStatePInvoke.QueryServiceStatusEx(iddService, SC_STATUS_PROCESS_INFO, buffer, bytesNeeded, out bytesNeeded))
                 {
                     // Failed to get the state
-                    Logger.Log(level_enum.LEVEL_INFO, $"getServiceState QueryServiceStatusEx failed {Marshal.GetLastWin32Error()}");
+                    Logger.Log(level_enum.Info, $"getServiceState QueryServiceStatusEx failed {Marshal.GetLastWin32Error()}");
                     return false;
                 }
 
@@ -283,7 +283,7 @@ namespace Brimerix.WebPhoneClient
                 buffer = Marshal.AllocHGlobal(bytesNeeded);
                 if (buffer == IntPtr.Zero)
                 {
-                    Logger.Log(level_enum.LEVEL_INFO, $"getStartType could not allocate buffer for QueryServiceStatusEx {Marshal.GetLastWin32Error()}");
+                    Logger.Log(level_enum.Info, $"getStartType could not allocate buffer for QueryServiceStatusEx {Marshal.GetLastWin32Error()}");
                     return false;
                 }
 
@@ -292,7 +292,7 @@ namespace Brimerix.WebPhoneClient
                 if (!ServiceStatePInvoke.QueryServiceConfig(iddService, buffer, bytesNeeded, out bytesNeeded))
                 {
                     // Failed to get the start type
-                    Logger.Log(level_enum.LEVEL_INFO, $"getStartType QueryServiceConfig failed {Marshal.GetLastWin32Error()}");
+                    Logger.Log(level_enum.Info, $"getStartType QueryServiceConfig failed {Marshal.GetLastWin32Error()}");
                     return false;
                 }
 

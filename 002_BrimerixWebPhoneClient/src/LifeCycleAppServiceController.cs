@@ -80,7 +80,7 @@ namespace Brimerix.WebPhoneClient
             catch
             (System.TimeoutException) 
             {               
-                Logger.Log(level_enum.LEVEL_WARN, "timeout"); 
+                Logger.Log(level_enum.Warning, "timeout"); 
             }            
         }
     }

@@ -128,7 +128,7 @@ namespace Brimerix.WebPhoneClient
                               $"mainTid: {_mainThreadId}, " +
                               $"Stack Trace:\n{stackTrace}";
                 
-                Logger.Log(level_enum.ALERT, message);
+                Logger.Log(level_enum.Critical, message);
             }
 
             // On a null _mainThreadObj this reads null, which is not equal to false, so no
@@ -153,13 +153,13 @@ namespace Brimerix.WebPhoneClient
                 ProcessDiagnosticInfo processDiagnostics = ProcessDiagnosticInfo.TryGetForProcessId((uint)pid);
                 if (processDiagnostics == null)
                 {
-                    Logger.Log(level_enum.ERROR, $"Cannot find process by id(diagnostics).");
+                    Logger.Log(level_enum.Error, $"Cannot find process by id(diagnostics).");
                     return false;
                 }
 
                 if (!processDiagnostics.IsPackaged)
                 {
-                    Logger.Log(level_enum.ERROR, $"The process is not packaged");
+                    Logger.Log(level_enum.Error, $"The process is not packaged");
                     return false;
                 }
 
@@ -177,7 +177,7 @@ namespace Brimerix.WebPhoneClient
                     Logger.Log($"diagnostic info package name: {diagInfo.AppInfo.PackageFamilyName}");
                     if (diagInfo.AppInfo.PackageFamilyName != Windows.ApplicationModel.Package.Current.Id.FamilyName)
                     {
-                        Logger.Log(level_enum.ERROR, $"The package name specified isn't ours. ours={Windows.ApplicationModel.Package.Current.Id.FamilyName}, the process: {diagInfo.AppInfo.PackageFamilyName}");
+                        Logger.Log(level_enum.Error, $"The package name specified isn't ours. ours={Windows.ApplicationModel.Package.Current.Id.FamilyName}, the process: {diagInfo.AppInfo.PackageFamilyName}");
                         return false;
                     }
                 }
@@ -189,7 +189,7 @@ namespace Brimerix.WebPhoneClient
                 Process process = Process.GetProcessById(pid);
                 if (process == null)
                 {
-                    Logger.Log(level_enum.ERROR, $"Cannot find process by id.");
+                    Logger.Log(level_enum.Error, $"Cannot find process by id.");
                     return false;
                 }
                 process.Kill();
@@ -198,7 +198,7 @@ namespace Brimerix.WebPhoneClient
             }
             catch ( Exception ex) when (ex is ArgumentException || ex is InvalidOperationException || ex is System.ComponentModel.Win32Exception || ex is NotSupportedException)
             {
-                Logger.Log(level_enum.ERROR, $"Cannot kill process: {ex.Message}");
+                Logger.Log(level_enum.Error, $"Cannot kill process: {ex.Message}");
                 return false;
             }
         }
@@ -266,7 +266,7 @@ namespace Brimerix.WebPhoneClient
                                 try
                                 {
                                     string exe = Process.GetCurrentProcess().MainModule.FileName;
-                                    Logger.Log(level_enum.ERROR,
+                                    Logger.Log(level_enum.Error,
                                         $"Failed to send message to first instance. Trying to run another instance of {exe} {arg} after {2000}ms");
 
                                     await Task.Delay(2000);
@@ -281,7 +281,7 @@ namespace Brimerix.WebPhoneClient
                                 }
                                 catch (Exception e)
                                 {
-                                    Logger.Log(level_enum.ALERT, $"Exception throw while trying to run {arg}. ex={e}");
+                                    Logger.Log(level_enum.Critical, $"Exception throw while trying to run {arg}. ex={e}");
                                 }
 
                                 return true;
@@ -348,7 +348,7 @@ namespace Brimerix.WebPhoneClient
                 if(container == null)
                 {
                     // container is gone, this means we're dying - do nothing
-                    Logger.Log(level_enum.ERROR, "DI unregistered means quitting, ignore");
+                    Logger.Log(level_enum.Error, "DI unregistered means quitting, ignore");
                     return;
                 }
 

@@ -50,7 +50,7 @@ namespace Brimerix.WebPhoneClient
         {
             if (!message.TryGetValueTyped("function", out string func))
             {
-                Logger.Log(level_enum.LEVEL_ERROR, "No function");
+                Logger.Log(level_enum.Error, "No function");
                 return;
             }
             // Stays "UnknownFunction" for unrecognised functions, which still receive a response.
@@ -67,7 +67,7 @@ namespace Brimerix.WebPhoneClient
                     msg = await HandleBlockSleep() ? "SleepBlocked" : "Failed";
                     break;
                 default:
-                    Logger.Log(level_enum.LEVEL_ERROR, "Error: Unrecoginzed function: " + func);
+                    Logger.Log(level_enum.Error, "Error: Unrecoginzed function: " + func);
                     break;
             }
 
@@ -110,7 +110,7 @@ namespace Brimerix.WebPhoneClient
                 Logger.Log($"prevState={prevState}");
                 if (!prevState.HasValue)
                 {
-                    Logger.Log(level_enum.LEVEL_ERROR, "SetThreadExecutionState failed");
+                    Logger.Log(level_enum.Error, "SetThreadExecutionState failed");
                 }
                 // Always completed, even on failure, so the awaiting lock is released; a null
                 // result means the call failed.

@@ -30,7 +30,7 @@ namespace Brimerix.WebPhoneClient
 			// Check the mandatory message argument
 			if (!message.TryGetValueTyped("function", out string func))
 			{
-				Logger.Log(level_enum.LEVEL_ERROR, "Error: missing function definition");
+				Logger.Log(level_enum.Error, "Error: missing function definition");
 				await response(new ValueSet());
 				return;
 			}

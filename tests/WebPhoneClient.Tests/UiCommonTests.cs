@@ -141,7 +141,7 @@ namespace WebPhoneClient.Tests
             Logger.Enabled = true;
 
             Logger.Log("value=" + Logger.PII("secret"));
-            Logger.LoggerImpl.LogPrivate(level_enum.info, "tag", "private value=", "secret");
+            Logger.LoggerImpl.LogPrivate(level_enum.Info, "tag", "private value=", "secret");
 
             string log = File.ReadAllText(Path.Combine(_folder, Common.log_name));
             Assert.Contains("LoggerWritesThroughSwigLoggerToTheLogFile: value=" + expected, log);

@@ -62,21 +62,21 @@ namespace Brimerix.WebPhoneClient.Handsfree
             {
                 if (!message.TryGetValueTyped("function", out string func))
                 {
-                    Logger.Log(level_enum.error, $"Missing function");
+                    Logger.Log(level_enum.Error, $"Missing function");
                     return;
                 }
                 Logger.Log($"func={func}");
 
                 if (!message.TryGetValueTyped("args", out string args))
                 {
-                    Logger.Log(level_enum.error, $"Missing arguments");
+                    Logger.Log(level_enum.Error, $"Missing arguments");
                     return;
                 }
                 Logger.Log($"Args={Logger.PII(args)}");
 
                 if (!message.TryGetValueTyped("instanceId", out string instanceIdStr))
                 {
-                    Logger.Log(level_enum.error, $"Missing instance ID");
+                    Logger.Log(level_enum.Error, $"Missing instance ID");
                     return;
                 }
                 Logger.Log($"InstanceId={instanceIdStr}");
@@ -113,7 +113,7 @@ namespace Brimerix.WebPhoneClient.Handsfree
                         break;
 
                     default:
-                        Logger.Log(level_enum.error, $"Unsupported function: {func}");
+                        Logger.Log(level_enum.Error, $"Unsupported function: {func}");
                         return;
                 }
                 result["result"] = true;

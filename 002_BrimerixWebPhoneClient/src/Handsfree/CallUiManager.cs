@@ -153,7 +153,7 @@ namespace Brimerix.WebPhoneClient.Handsfree
                     {
                         if (_window == null)
                         {
-                            Logger.Log(level_enum.warning, "Window is null!!!");
+                            Logger.Log(level_enum.Warning, "Window is null!!!");
                             break;
                         }
 
@@ -182,7 +182,7 @@ namespace Brimerix.WebPhoneClient.Handsfree
             // while no call is tracked.
             if (_calls.Count > 0)
             {
-                Logger.Log(level_enum.error, $"There are calls. Ignoring");
+                Logger.Log(level_enum.Error, $"There are calls. Ignoring");
                 return;
             }
 
@@ -228,7 +228,7 @@ namespace Brimerix.WebPhoneClient.Handsfree
                 }
                 else
                 {
-                    Logger.Log(level_enum.error, "There are no calls. Can't show popup error.");
+                    Logger.Log(level_enum.Error, "There are no calls. Can't show popup error.");
                 }
             }
             else
@@ -241,7 +241,7 @@ namespace Brimerix.WebPhoneClient.Handsfree
         {
             if (_window == null)
             {
-                Logger.Log(level_enum.error, "No window to pop");
+                Logger.Log(level_enum.Error, "No window to pop");
                 return;
             }
 

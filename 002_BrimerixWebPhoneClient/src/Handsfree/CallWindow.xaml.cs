@@ -343,7 +343,7 @@ namespace Brimerix.WebPhoneClient.Handsfree
             }
             catch (Exception e)
             {
-                Logger.Log(level_enum.warning, $"Failed to load the caller's photo: {e.Message}");
+                Logger.Log(level_enum.Warning, $"Failed to load the caller's photo: {e.Message}");
                 return null;
             }
         }

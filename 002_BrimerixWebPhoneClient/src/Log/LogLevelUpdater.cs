@@ -37,18 +37,18 @@ namespace Brimerix.WebPhoneClient.Log
             if (!message.TryGetValueTyped("LogLevel", out int logLevel) ||
                 !message.TryGetValueTyped("Private", out bool privateModeOn))
             {
-                Logger.Log(level_enum.error, "Missing arguments");
+                Logger.Log(level_enum.Error, "Missing arguments");
                 return;
             }
 
-            Logger.Log(level_enum.info, $"LogLevel={logLevel}, Private={privateModeOn}");
+            Logger.Log(level_enum.Info, $"LogLevel={logLevel}, Private={privateModeOn}");
 
             var original_logLevel = Common.log_level;
             // Each setting is written only when it differs, so repeating the current values writes
             // nothing to storage.
             if ((int)original_logLevel != logLevel)
             {
-                Logger.Log(level_enum.info, $"LogLevel updated to {(level_enum_spdlog)logLevel} instead of {original_logLevel}");
+                Logger.Log(level_enum.Info, $"LogLevel updated to {(level_enum_spdlog)logLevel} instead of {original_logLevel}");
                 Common.log_level = (level_enum_spdlog)logLevel;
                 // The keys match LoggerInitializer.LOG_LEVEL and PRIVATE_LOGS, which read them
                 // back at start.
@@ -59,7 +59,7 @@ namespace Brimerix.WebPhoneClient.Log
             {
                 // The flag is boolean and differs from the current one, so the old value is always
                 // its negation.
-                Logger.Log(level_enum.info, $"PrivateLogs updated to {privateModeOn} instead of {!privateModeOn}");
+                Logger.Log(level_enum.Info, $"PrivateLogs updated to {privateModeOn} instead of {!privateModeOn}");
                 Common.log_enable_private = privateModeOn;
                 Settings.Set("PrivateLogs", privateModeOn);
             }

@@ -39,7 +39,7 @@ namespace Brimerix.WebPhoneClient.Log
                 Common.log_name = "scremote.core.desktop.second.log";
             }
             Logger.Enabled = true;
-            Logger.Log(level_enum.info, additionalMsg);
+            Logger.Log(level_enum.Info, additionalMsg);
         }
 
         static void GetPersistentLogSettings(out level_enum_spdlog valueDebugLevel, out bool valuePrivate)

@@ -36,7 +36,7 @@ namespace Brimerix.WebPhoneClient.Plugins
             // resubscribing.
             if (!SettingsService.IsTapAllowed)
             {
-                Logger.Log(level_enum.warning, "Not allowed to use MagicTap");
+                Logger.Log(level_enum.Warning, "Not allowed to use MagicTap");
                 return;
             }
 

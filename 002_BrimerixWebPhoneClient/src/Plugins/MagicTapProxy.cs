@@ -133,7 +133,7 @@ namespace Brimerix.WebPhoneClient.Plugins
             Logger.LogFunction();
             if (!message.TryGetValueTyped<string>("function", out var function))
             {
-                Logger.Log(level_enum.error, "Error: missing function definition");
+                Logger.Log(level_enum.Error, "Error: missing function definition");
                 return;
             }
             Logger.Log("function=" + function);
@@ -150,7 +150,7 @@ namespace Brimerix.WebPhoneClient.Plugins
                     }
                     else
                     {
-                        Logger.Log(level_enum.error, $"Function " + function + " failed to get parameter TapData");
+                        Logger.Log(level_enum.Error, $"Function " + function + " failed to get parameter TapData");
                     }
                     break;
 
@@ -163,7 +163,7 @@ namespace Brimerix.WebPhoneClient.Plugins
                     }
                     else
                     {
-                        Logger.Log(level_enum.error, $"Function " + function + " failed to get parameter On");
+                        Logger.Log(level_enum.Error, $"Function " + function + " failed to get parameter On");
                     }
                     break;
 
@@ -177,7 +177,7 @@ namespace Brimerix.WebPhoneClient.Plugins
                     break;
 
                 default:
-                    Logger.Log(level_enum.error, $"Error: Unknown function: " + function);
+                    Logger.Log(level_enum.Error, $"Error: Unknown function: " + function);
                     break;
             }
         }

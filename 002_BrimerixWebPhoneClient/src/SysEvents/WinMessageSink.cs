@@ -103,7 +103,7 @@ namespace Brimerix.WebPhoneClient.SysEvents
             }
             catch (Exception e)
             {
-                Logger.Log(level_enum.error, $"couldn't create hidden window. Exception={e}");
+                Logger.Log(level_enum.Error, $"couldn't create hidden window. Exception={e}");
                 return;
             }
 
@@ -118,12 +118,12 @@ namespace Brimerix.WebPhoneClient.SysEvents
             _consoleDisplayState = RegisterPowerSettingNotification(peerWindowHandle, ref GUID_CONSOLE_DISPLAY_STATE, DEVICE_NOTIFY_WINDOW_HANDLE);
             if (_consoleDisplayState == IntPtr.Zero)
             {
-                Logger.Log(level_enum.error, "couldn't register power settings notification for console display state event");
+                Logger.Log(level_enum.Error, "couldn't register power settings notification for console display state event");
             }
 
             if (peerWindowHandle == IntPtr.Zero)
             {
-                Logger.Log(level_enum.error, "couldn't create WindowInteropHelper");
+                Logger.Log(level_enum.Error, "couldn't create WindowInteropHelper");
                 return;
             }
 

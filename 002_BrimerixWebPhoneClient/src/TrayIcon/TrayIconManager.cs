@@ -142,7 +142,7 @@ namespace Brimerix.WebPhoneClient.TrayIcon
 
             if (_notifyIcon == null)
             {
-                Logger.Log(level_enum.Warn, "UpdateTrayIconAndTooltip - icon is null, aborting");
+                Logger.Log(level_enum.Warning, "UpdateTrayIconAndTooltip - icon is null, aborting");
                 return;
             }
 

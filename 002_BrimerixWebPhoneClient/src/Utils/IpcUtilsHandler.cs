@@ -50,7 +50,7 @@ namespace Brimerix.WebPhoneClient.Utils
                     }
                     catch (Exception e)
                     {
-                        Logger.Log(level_enum.ALERT, "error sending response: " + ExceptionUtils.ToStringNoStack(e));
+                        Logger.Log(level_enum.Critical, "error sending response: " + ExceptionUtils.ToStringNoStack(e));
                     }
 
                     break;

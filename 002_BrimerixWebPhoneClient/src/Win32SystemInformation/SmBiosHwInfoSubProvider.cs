@@ -1614,7 +1614,7 @@ namespace Brimerix.WebPhoneClient.Win32SystemInformation
                 }
                 if (type1Tables.Count > 1)
                 {
-                    Logger.Log(level_enum.Warn,
+                    Logger.Log(level_enum.Warning,
                         $"WARNING: SMBIOS has more than 1 Type 1 Tables ({type1Tables.Count}), using only the first table");
                 }
                 // With several type 1 tables, only the first one in table order is used.
@@ -1637,7 +1637,7 @@ namespace Brimerix.WebPhoneClient.Win32SystemInformation
                 {
                     if (type131Tables.Count > 1)
                     {
-                        Logger.Log(level_enum.Warn,
+                        Logger.Log(level_enum.Warning,
                             $"SMBIOS has more than 1 ({type131Tables.Count}) Type 131 Tables");
                     }
                     Type131Table = type131Tables[0];
