@@ -37,7 +37,7 @@ namespace Brimerix.WebPhoneClient
 
             // UI text follows the default keyboard input language rather than the system UI
             // culture.
-            Thread.CurrentThread.CurrentUICulture = System.Windows.Forms.InputLanguage.DefaultInputLanguage.Culture;
+            Thread.CurrentThread.CurrentUICulture = InputLanguage.DefaultInputLanguage.Culture;
         }
 
         private async void AppOnStartup(object sender, StartupEventArgs e)

@@ -24,7 +24,7 @@ namespace Brimerix.WebPhoneClient
         {
             if (!message.TryGetValueTyped<string>("function", out var function))
             {
-                await base.HandleInvalidInput(response);
+                await HandleInvalidInput(response);
                 return;
             }
 
@@ -36,7 +36,7 @@ namespace Brimerix.WebPhoneClient
             else
             {
                 Logger.Log(level_enum.Error, "Error: Unknown function: " + function);
-                await base.HandleInvalidInput(response);
+                await HandleInvalidInput(response);
             }
         }
         
@@ -46,7 +46,7 @@ namespace Brimerix.WebPhoneClient
             {
                 Logger.Log(level_enum.Error, "Error: Expected text definition");
                 
-                await base.HandleInvalidInput(response);
+                await HandleInvalidInput(response);
                 return;
             }
 

@@ -32,7 +32,7 @@ namespace Brimerix.WebPhoneClient
             var profile = FocusAssistProfile.Error;
             try
             {
-                profile = Brimerix.Swig.common.Common.getFocusAssistProfile();
+                profile = Common.getFocusAssistProfile();
                 Logger.Log($"Profile is {profile}");
                 valueSet.Add("Profile", profile.ToString());
                 valueSet.Add("ProfileCode", (int)profile);

@@ -78,7 +78,7 @@ namespace Brimerix.WebPhoneClient
                 await _appServicePipe.WaitForDisconnection().TimeoutAfter(timeout);
             }
             catch
-            (System.TimeoutException) 
+            (TimeoutException) 
             {               
                 Logger.Log(level_enum.Warning, "timeout"); 
             }            

@@ -39,7 +39,7 @@ namespace Brimerix.WebPhoneClient
             bool isSecured = ProcessSecurity.SkipSecurity("process protection") || ProcessSecurity.IsElevated;
             if (!isSecured)
             {
-                var security = new ProcessSecurity(System.Diagnostics.Process.GetCurrentProcess().SafeHandle);
+                var security = new ProcessSecurity(Process.GetCurrentProcess().SafeHandle);
 
                 const int restrictedAccessMask = 0xF0020;
 
@@ -80,7 +80,7 @@ namespace Brimerix.WebPhoneClient
                     System.Security.AccessControl.InheritanceFlags.None,
                     System.Security.AccessControl.PropagationFlags.None,
                     System.Security.AccessControl.AccessControlType.Deny));
-                security.SaveChanges(System.Diagnostics.Process.GetCurrentProcess().SafeHandle);
+                security.SaveChanges(Process.GetCurrentProcess().SafeHandle);
             }
 
             return isSecured;

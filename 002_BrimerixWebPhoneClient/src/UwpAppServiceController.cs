@@ -75,7 +75,7 @@ namespace Brimerix.WebPhoneClient
             {
                 await _appServicePipe.WaitForDisconnection().TimeoutAfter(timeout);
             }
-            catch (System.TimeoutException)
+            catch (TimeoutException)
             {
                 Logger.Error("timeout");
             }

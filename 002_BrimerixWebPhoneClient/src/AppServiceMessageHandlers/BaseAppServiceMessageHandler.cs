@@ -10,7 +10,7 @@ namespace Brimerix.AppService
     /// <summary>
     /// Exposes ModuleMessages as AppService IPC messages
     /// </summary>
-    public abstract class BaseAppServiceMessageHandler : AppService.IAppServiceMessageHandler
+    public abstract class BaseAppServiceMessageHandler : IAppServiceMessageHandler
     {
         private readonly string _className;
 

@@ -1,8 +1,8 @@
 namespace Brimerix.WebPhoneClient.Di
 {
-    using global::Brimerix.AppService;
-    using global::Brimerix.Ipc;
-    using global::Brimerix.Tasks;
+    using Brimerix.AppService;
+    using Brimerix.Ipc;
+    using Brimerix.Tasks;
     using Castle.MicroKernel.Registration;
     using Castle.Windsor;
     using Castle.MicroKernel.SubSystems.Configuration;

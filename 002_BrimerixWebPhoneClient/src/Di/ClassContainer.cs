@@ -1,7 +1,6 @@
 namespace Brimerix.WebPhoneClient.Di
 {
-    using global::Brimerix.UiCommon;
-    using global::Brimerix.WebPhoneClient.Di;
+    using Brimerix.UiCommon;
     using Castle.MicroKernel.Registration;
     using Castle.Windsor;
     using Castle.MicroKernel.SubSystems.Configuration;

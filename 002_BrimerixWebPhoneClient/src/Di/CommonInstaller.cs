@@ -34,7 +34,7 @@ namespace Brimerix.WebPhoneClient.Di
                 (kernel, context) => { return classFactory; }));
 
             container.Register(Component.For<IWindowsApi>().ImplementedBy<WindowsApi>());
-            container.Register(Component.For<IScreenApi>().ImplementedBy<Input.ScreenApi>());
+            container.Register(Component.For<IScreenApi>().ImplementedBy<ScreenApi>());
 
             container.Register(Component.For<WindowUtils>());
             container.Register(Component.For<ServiceController>());

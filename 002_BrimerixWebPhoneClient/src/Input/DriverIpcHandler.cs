@@ -58,7 +58,7 @@ namespace Brimerix.WebPhoneClient.Input
 
                     error_code ec = null;
 
-                    if (driverName == DriverIpcHandler.HID_DRIVER_NAME)
+                    if (driverName == HID_DRIVER_NAME)
                     {
                         ec = this._btPeerManager.verifyHidDriverVersion();
                     }

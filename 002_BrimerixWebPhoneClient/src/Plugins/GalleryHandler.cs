@@ -5,16 +5,16 @@ namespace Brimerix.WebPhoneClient.Plugins
     using System.Runtime.CompilerServices;
     using System.Threading.Tasks;
     using Factory;
-    using global::Brimerix.AppService;
-    using global::Brimerix.Collections;
-    using global::Brimerix.Ipc;
-    using global::Brimerix.LocalSettings;
-    using global::Brimerix.Os;
-    using global::Brimerix.Patterns;
-    using global::Brimerix.Strings;
-    using global::Brimerix.Threading;
-    using global::Brimerix.UiCommon;
-    using global::Brimerix.WebPhoneClient.UI;
+    using Brimerix.AppService;
+    using Brimerix.Collections;
+    using Brimerix.Ipc;
+    using Brimerix.LocalSettings;
+    using Brimerix.Os;
+    using Brimerix.Patterns;
+    using Brimerix.Strings;
+    using Brimerix.Threading;
+    using Brimerix.UiCommon;
+    using Brimerix.WebPhoneClient.UI;
     using MagicMove;
     using MagicMove.Services;
     using MagicMoveLogic;
@@ -393,7 +393,7 @@ namespace Brimerix.WebPhoneClient.Plugins
                 return;
             }
 
-            global::MagicMove.Services.SettingsService.IsKeyAllowed = isAllowed;
+            SettingsService.IsKeyAllowed = isAllowed;
         }
 
         private void HandleSetTapAllowed(ValueSet message)

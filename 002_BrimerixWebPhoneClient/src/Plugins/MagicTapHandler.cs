@@ -43,7 +43,7 @@ namespace Brimerix.WebPhoneClient.Plugins
             var mm = _factory.Resolve<MagicMoveUiManager>();
 
             // Counted only after the settings check, so blocked taps are not recorded.
-            MagicMove.Services.Analytics.Instance.TapActivated();
+            Analytics.Instance.TapActivated();
 
             if (_modeProvider.IsForeground)
             {

@@ -281,7 +281,7 @@ namespace Brimerix.WebPhoneClient.TrayIcon
         {
             // Right clicks are excluded so that opening the context menu does not also open the
             // UI.
-            if (e is System.Windows.Forms.MouseEventArgs args && args.Button == System.Windows.Forms.MouseButtons.Left)
+            if (e is MouseEventArgs args && args.Button == MouseButtons.Left)
             {
                 Logger.Log("Icon clicked");
                 OpenUiClickedEvent?.Invoke();
