@@ -26,7 +26,7 @@ namespace Brimerix.WebPhoneClient
                                 IIpcConnectableDuplexPipe pipe)
             : base(pipe, "Connectivity")
         {
-            this._factory = factory;
+            _factory = factory;
         }
 
         protected override async Task HandleMessageImpl(ValueSet message,

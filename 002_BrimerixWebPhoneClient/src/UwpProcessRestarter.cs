@@ -28,7 +28,7 @@ namespace Brimerix.WebPhoneClient
         {
             Logger.LogFunction(nameof(RestartUwpProcess));
 
-            this.IsRestarting = true;
+            IsRestarting = true;
             var timeout = (int)relaunchTimeout.TotalMilliseconds;
             var isProcessRunning = UwpProcessController.IsProcessRunning;
             // Polls every 100 ms until the timeout. For example, 2 s gives up to 20 checks. Under
@@ -57,7 +57,7 @@ namespace Brimerix.WebPhoneClient
 
             UwpProcessController.CreateProcess(null);
             Logger.Log("done relaunching a new uwp process");
-            this.IsRestarting = false;
+            IsRestarting = false;
         }
 
         protected override async System.Threading.Tasks.Task HandleMessageImpl(ValueSet message, Func<ValueSet, System.Threading.Tasks.Task> response)

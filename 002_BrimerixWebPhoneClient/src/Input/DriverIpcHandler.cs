@@ -60,7 +60,7 @@ namespace Brimerix.WebPhoneClient.Input
 
                     if (driverName == HID_DRIVER_NAME)
                     {
-                        ec = this._btPeerManager.verifyHidDriverVersion();
+                        ec = _btPeerManager.verifyHidDriverVersion();
                     }
 
                     Logger.Log($"verify {driverName} driver, result={ec?.value()}");

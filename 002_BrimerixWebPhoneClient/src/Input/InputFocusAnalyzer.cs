@@ -33,8 +33,8 @@ namespace Brimerix.WebPhoneClient.Input
         /// </summary>
         private void Capturer_PcMousePosChanged(int x, int y)
         {
-            this._lastX = x;
-            this._lastY = y;
+            _lastX = x;
+            _lastY = y;
         }
 
         /// <summary>
