@@ -69,9 +69,9 @@ namespace Brimerix.WebPhoneClient
         /// <summary>
         /// The returned Task is not awaited, so a failure while sending the reply is not seen here.
         /// </summary>
-        private void ResolveResponse(Func<ValueSet, Task> response, string resNum)
+        private void ResolveResponse(Func<ValueSet, Task> response, string result)
         {
-            var res = new ValueSet { { "result", resNum } };
+            var res = new ValueSet { { "result", result } };
             response(res);
         }
     }

@@ -70,12 +70,12 @@ namespace Brimerix.WebPhoneClient
 
             if (function == "setPid")
             {
-                if (!message.TryGetValueTyped<ValueSet>("param1", out var param1))
+                if (!message.TryGetValueTyped<ValueSet>("param1", out var pidParam))
                 {
                     Logger.Log(level_enum.Error, "invalid pid param");
                     return;
                 }
-                if (!param1.TryGetValueTyped<int>("value", out var pid))
+                if (!pidParam.TryGetValueTyped<int>("value", out var pid))
                 {
                     Logger.Log(level_enum.Error, "No value value");
                     return;

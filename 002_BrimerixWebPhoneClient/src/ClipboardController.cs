@@ -73,9 +73,9 @@ namespace Brimerix.WebPhoneClient
             }
         }
 
-        private void ResolveResponse(Func<ValueSet, Task> response, string resNum)
+        private void ResolveResponse(Func<ValueSet, Task> response, string result)
         {
-            var res = new ValueSet { { "result", resNum } };
+            var res = new ValueSet { { "result", result } };
             response(res);
         }
     }

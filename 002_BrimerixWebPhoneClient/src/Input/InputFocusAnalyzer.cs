@@ -51,28 +51,28 @@ namespace Brimerix.WebPhoneClient.Input
             bool sendMouse = false;
             // The predicted point is not clamped, so a large delta can jump far past the rectangle
             // and still count as a crossing.
-            int xx = _lastX + x;
-            int yy = _lastY + y;
+            int predictedX = _lastX + x;
+            int predictedY = _lastY + y;
 
             // Check if the mouse moved past the left/right/top/bottom of the screen rectangle. If it did then start sending.
             switch (_capturer.Edge)
             {
                 // Forwarding starts at the first pixel past the rectangle. Right and Bottom lie one
-                // past its last pixel, so with a width of 1920 (Right = 1920) xx = 1919 does not
-                // trigger and xx = 1920 does; past Left it starts at Left - 1, past Top at Top - 1.
+                // past its last pixel, so with a width of 1920 (Right = 1920) predictedX = 1919 does not
+                // trigger and predictedX = 1920 does; past Left it starts at Left - 1, past Top at Top - 1.
                 // The checks along the edge are strict, so a point on the Top/Bottom (or
                 // Left/Right) bounds does not start forwarding.
                 case DeviceLayout.Edge.Left:
-                    sendMouse = xx >= _screen.ScreenRectangle.Right && yy > _screen.ScreenRectangle.Top && yy < _screen.ScreenRectangle.Bottom;
+                    sendMouse = predictedX >= _screen.ScreenRectangle.Right && predictedY > _screen.ScreenRectangle.Top && predictedY < _screen.ScreenRectangle.Bottom;
                     break;
                 case DeviceLayout.Edge.Right:
-                    sendMouse = xx < _screen.ScreenRectangle.Left && yy > _screen.ScreenRectangle.Top && yy < _screen.ScreenRectangle.Bottom;
+                    sendMouse = predictedX < _screen.ScreenRectangle.Left && predictedY > _screen.ScreenRectangle.Top && predictedY < _screen.ScreenRectangle.Bottom;
                     break;
                 case DeviceLayout.Edge.Top:
-                    sendMouse = yy >= _screen.ScreenRectangle.Bottom && xx > _screen.ScreenRectangle.Left && xx < _screen.ScreenRectangle.Right;
+                    sendMouse = predictedY >= _screen.ScreenRectangle.Bottom && predictedX > _screen.ScreenRectangle.Left && predictedX < _screen.ScreenRectangle.Right;
                     break;
                 case DeviceLayout.Edge.Bottom:
-                    sendMouse = yy < _screen.ScreenRectangle.Top && xx > _screen.ScreenRectangle.Left && xx < _screen.ScreenRectangle.Right;
+                    sendMouse = predictedY < _screen.ScreenRectangle.Top && predictedX > _screen.ScreenRectangle.Left && predictedX < _screen.ScreenRectangle.Right;
                     break;
                 // An unrecognized edge never starts forwarding.
                 default:

@@ -39,8 +39,8 @@ namespace Brimerix.WebPhoneClient.RegistryUtils
             foreach (var subKeyName in key.GetSubKeyNames())
             {
                 Logger.Log("Recursively getting the data from subkey=" + Logger.PII(subKeyName));
-                var subKeyDadta = GetSubKeyData(key, subKeyName);
-                registryData.Add(subKeyName, subKeyDadta);
+                var subKeyData = GetSubKeyData(key, subKeyName);
+                registryData.Add(subKeyName, subKeyData);
             }
             return registryData;
         }

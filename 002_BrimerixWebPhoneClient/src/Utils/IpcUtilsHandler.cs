@@ -34,10 +34,10 @@ namespace Brimerix.WebPhoneClient.Utils
             switch (func)
             {
                 case "KillProcess":
-                    ValueSet param1 = message["param1"] as ValueSet;
+                    ValueSet pidParam = message["param1"] as ValueSet;
                     // A non-int "value" is ignored and no response is sent.
-                    if (!(param1["value"] is int)) return;
-                    int pid = (int)param1["value"];
+                    if (!(pidParam["value"] is int)) return;
+                    int pid = (int)pidParam["value"];
                     Logger.Log("killing process id: " + pid.ToString());
                     bool killed = ProcessUtils.Instance.KillProcessInPackage(pid);
                     Logger.Log("Is process id: " + pid.ToString() + " killed? " + killed.ToString());

@@ -454,14 +454,14 @@ namespace Brimerix.WebPhoneClient.Win32SystemInformation
                     }
                     ProductName = productName;
 
-                    string version1;
-                    if (!ParseString(ms, out version1))
+                    string version;
+                    if (!ParseString(ms, out version))
                     {
                         Logger.Log(level_enum.Error,
                             $"ERROR: Failed to parse System Version at offset {ms.Position}/{ms.Length}");
                         return false;
                     }
-                    Version = version1;
+                    Version = version;
 
                     string serialNumber;
                     if (!ParseString(ms, out serialNumber))
