@@ -47,13 +47,13 @@ namespace Brimerix.WebPhoneClient.Handsfree
                 Guid.NewGuid().ToString(),                  // callId
                 PhoneCallDirection.Incoming,                // direction
                 "Sample Caller",                            // displayName
-                true,                                       // important
+                true,                                       // isHoldSupported
                 "000-0000000",                              // phoneNumber
                 DateTimeOffset.Now,                         // startTime
                 PhoneCallStatus.Talking,                    // status
                 "",                                         // photoPath
                 PhoneCallAudioDevice.LocalDevice,           // audioDevice
-                false);                                     // hold
+                false);                                     // isMuted
 
             CreateWindowForCall(Guid.NewGuid(), info);
         }

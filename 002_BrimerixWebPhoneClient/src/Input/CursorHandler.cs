@@ -127,8 +127,7 @@ namespace Brimerix.WebPhoneClient.Input
             {
                 Logger.Log($"GetCursorInfo returned flags = {ci.flags}");
                 // A flags value of zero means the cursor is not showing.
-                var isHidden = ci.flags == 0;
-                return isHidden;
+                return ci.flags == 0;
             }
 
             Logger.Log(level_enum.Error, $"GetCursorInfo failed. Error = {Marshal.GetLastWin32Error()}");

@@ -39,8 +39,6 @@ namespace Brimerix.WebPhoneClient.Input
 
             bool succeess = true;
 
-            ValueSet result;
-
             switch (func)
             {
                 case nameof(_sender.Start):
@@ -85,12 +83,10 @@ namespace Brimerix.WebPhoneClient.Input
                     return;
             }
 
-            result = new ValueSet()
+            await response(new ValueSet()
             {
                 { "result", succeess ? 0 : -1 },
-            };
-
-            await response(result);
+            });
         }
     }
 }

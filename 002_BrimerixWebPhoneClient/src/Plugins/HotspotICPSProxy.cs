@@ -35,8 +35,7 @@ namespace Brimerix.WebPhoneClient.Plugins
         protected override async Task HandleMessageImpl(ValueSet message, Func<ValueSet, Task> response)
         {
             Logger.LogFunction();
-            string function;
-            if (!ValueSetUtilities.TryGetValueTyped(message, "function", out function))
+            if (!message.TryGetValueTyped("function", out string function))
             {
                 Logger.Error("Error: missing function definition");
                 return;

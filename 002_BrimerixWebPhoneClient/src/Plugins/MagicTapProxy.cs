@@ -95,17 +95,13 @@ namespace Brimerix.WebPhoneClient.Plugins
         private async Task<bool> SendTapData([ReadOnlyArray] byte[] tapData)
         {
             Logger.LogKpi($"tapData: {tapData.Length} bytes");
-            {
-                return await _magicMoveTriggers.SendData(tapData);
-            }
+            return await _magicMoveTriggers.SendData(tapData);
         }
 
-        private async Task<bool> SetDebugMode([ReadOnlyArray] bool on)
+        private async Task<bool> SetDebugMode(bool on)
         {
             Logger.Log($"DebugMode:'{on}'");
-            {
-                return await _magicMoveTriggers.SetTapSimulationMode(on);
-            }
+            return await _magicMoveTriggers.SetTapSimulationMode(on);
         }
 
         private async Task<bool> StartTapListening()
